@@ -1,0 +1,12 @@
+using Microsoft.AspNetCore.SignalR;
+using VelviNex.BuildTool.Core.Entities;
+
+namespace VelviNex.BuildTool.Client.Service.Hubs;
+
+/// <summary>
+/// Has no methods of its own; clients only receive updates through IPackageStatusClient.
+/// </summary>
+public class PackageStatusHub : Hub<IPackageStatusClient>
+{
+    
+}
