@@ -55,7 +55,7 @@ public static class Conversion
     /// DBNull.Value counts as null as well, so database fields that hold no value take the same
     /// default path as a null reference.
     /// </summary>
-    public static bool IsNull(object? obj)
+    public static bool IsNull(this object? obj)
     {
         return obj == null || Convert.IsDBNull(obj);
     }
@@ -64,7 +64,7 @@ public static class Conversion
     /// When no default is given, the default of TTo is used: 0, false or null. That default is also
     /// returned when no conversion path succeeds.
     /// </summary>
-    public static TTo To<TTo>(object? obj, TTo defaultValue = default!)
+    public static TTo To<TTo>(this object? obj, TTo defaultValue = default!)
     {
         return (TTo)To(obj, typeof(TTo), defaultValue!);
     }

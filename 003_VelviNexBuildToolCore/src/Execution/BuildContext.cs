@@ -352,7 +352,7 @@ namespace VelviNex.BuildTool.Core.Execution
             {
                 var relativePath = path;
                 path = TemporaryFiles.GetFullPath(relativePath);
-                if (!Directory.Exists(path) && !File.Exists(path))
+                if (!Directory.Exists(path) && !System.IO.File.Exists(path))
                 {
                     var existingFile = Package.Contents.Get(relativePath);
                     if (existingFile != null)
@@ -368,7 +368,7 @@ namespace VelviNex.BuildTool.Core.Execution
             {
                 // The extension test is case-sensitive, so a ".ZIP" file is listed as a plain file
                 // instead of being unpacked.
-                if (string.Equals(Path.GetExtension(path), ".zip") && File.Exists(path))
+                if (string.Equals(Path.GetExtension(path), ".zip") && System.IO.File.Exists(path))
                 {
                     var extractPaths = new List<string>();
                     // Each archive gets a fresh folder under "_extract", so unpacking the same
@@ -470,7 +470,7 @@ namespace VelviNex.BuildTool.Core.Execution
                 return (directory, new[] { relativePaths ? fileName : path });
             }
 
-            if (File.Exists(path))
+            if (System.IO.File.Exists(path))
             {
                 if (!allowFiles)
                 {

@@ -212,8 +212,8 @@ namespace VelviNex.BuildTool.Core.Execution
             // check database exists
             if (!string.IsNullOrEmpty(databaseName)
                 && !await this.RecordExistsAsync(
-                    table: "M_DATABASE",
-                    condition: "[NAME]=@DatabaseName",
+                    tableName: "M_DATABASE",
+                    criteria: "[NAME]=@DatabaseName",
                     databaseName: "PSFSYSTEM",
                     credentials: null,
                     cancellationToken: cancellationToken,
@@ -226,8 +226,8 @@ namespace VelviNex.BuildTool.Core.Execution
             // check company exists
             if (!string.IsNullOrEmpty(companyCode)
                 && !await this.RecordExistsAsync(
-                    table: "M_COMPANY",
-                    condition: "[COMPANYCODE]=@CompanyCode",
+                    tableName: "M_COMPANY",
+                    criteria: "[COMPANYCODE]=@CompanyCode",
                     databaseName: databaseName,
                     credentials: null,
                     cancellationToken: cancellationToken,

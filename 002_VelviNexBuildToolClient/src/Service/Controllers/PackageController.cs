@@ -107,7 +107,7 @@ namespace VelviNex.BuildTool.Client.Service.Controllers
         private static async Task ValidateParametersAsync(BuildPackage package, Dictionary<string, string> parameterValues, FinancialsCredentials credentials, CancellationToken cancellationToken)
         {
             var missingParameters = package.Process.Parameters
-                .Where(p => p.Type != ParameterType.Label)
+                .Where(p => p.Type != ParameterType.Hidden)
                 .Where(p => !parameterValues.TryGetValue(p.Name, out var pv) || string.IsNullOrEmpty(pv))
                 .Select(p => p.Name);
 
@@ -121,7 +121,7 @@ namespace VelviNex.BuildTool.Client.Service.Controllers
                 foreach (var parameterValue in parameterValues)
                 {
                     var parameter = package.Process.Parameters.FirstOrDefault(p => p.Name == parameterValue.Key);
-                    if (parameter is null || parameter.Type == ParameterType.Label)
+                    if (parameter is null || parameter.Type == ParameterType.Hidden)
                     {
                         throw new InvalidOperationException("The parameter " + parameterValue.Key + " is not valid for this package.");
                     }
@@ -136,7 +136,7 @@ namespace VelviNex.BuildTool.Client.Service.Controllers
                     }
                 }
 
-                foreach (var parameter in package.Process.Parameters.Where(p => p.Type == ParameterType.Label))
+                foreach (var parameter in package.Process.Parameters.Where(p => p.Type == ParameterType.Hidden))
                 {
                     var value = await context.ResolveValueAsync<string>("Default Value", parameter.Default, null, false, cancellationToken).ConfigureAwait(false);
                     parameterValues.Add(parameter.Name, Conversion.ToString(value));
@@ -185,7 +185,7 @@ namespace VelviNex.BuildTool.Client.Service.Controllers
             var parameters = new List<Parameter>();
             using (var context = new BuildContext(package, new ServiceEnvironment(new Dictionary<string, object>(), new DatabaseAccess(credentials), credentials)))
             {
-                foreach (var parameter in package.Process.Parameters.Where(p => p.Type != ParameterType.Label))
+                foreach (var parameter in package.Process.Parameters.Where(p => p.Type != ParameterType.Hidden))
                 {
                     var prompt = await context.ResolveValueAsync<string>("Prompt", parameter.Prompt, null, false, cancellationToken).ConfigureAwait(false);
                     var defaultValue = await context.ResolveValueAsync<string>("Default Value", parameter.Default, null, false, cancellationToken).ConfigureAwait(false);
@@ -222,7 +222,7 @@ namespace VelviNex.BuildTool.Client.Service.Controllers
             var parameters = new List<ParameterValueOption>();
             using (var context = new BuildContext(package, new ServiceEnvironment(new Dictionary<string, object>(), new DatabaseAccess(credentials), credentials)))
             {
-                var parameter = package.Process.Parameters.FirstOrDefault(p => p.Type != ParameterType.Label && p.Name == parameterName);
+                var parameter = package.Process.Parameters.FirstOrDefault(p => p.Type != ParameterType.Hidden && p.Name == parameterName);
                 if (parameter is null)
                 {
                     throw new InvalidOperationException($"The parameter name '{parameterName}' does not exist in package '{packageId}'.");

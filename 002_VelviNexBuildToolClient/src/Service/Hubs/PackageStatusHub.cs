@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.SignalR;
-using VelviNex.BuildTool.Core.Entities;
 
 namespace VelviNex.BuildTool.Client.Service.Hubs;
 

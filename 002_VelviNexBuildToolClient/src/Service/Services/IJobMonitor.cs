@@ -18,7 +18,7 @@ namespace VelviNex.BuildTool.Client.Service.Services
         /// <summary>
         /// New jobs start as Running unless another status is given.
         /// </summary>
-        Task<Guid> CreateAsync(string jobName, StatusResult status = StatusResult.Running);
+        Task<Guid> CreateAsync(string jobName, StatusResult status = StatusResult.InProgress);
 
         Task UpdateTasksAsync(Guid jobId, JobCollection updatedTasks);
 

@@ -22,7 +22,7 @@ public class Execute : Step
     [DataMember(Order = 100)]
     [DisplayName("Path")]
     [Description("The path to the executable.")]
-    public ExpressionValue<string>? Path { get; set; }
+    public ExpressionValue<string> Path { get; set; }
         
     /// <summary>
     /// Gets or sets the command-line arguments passed to the executable.
@@ -30,7 +30,7 @@ public class Execute : Step
     [DataMember(Order = 101)]
     [DisplayName("Arguments")]
     [Description("The command-line arguments for the executable.")]
-    public ExpressionValue<string>? Arguments { get; set; }
+    public ExpressionValue<string> Arguments { get; set; }
         
     /// <summary>
     /// Gets or sets the value indicating whether the executable will be launched with administrator privileges.
@@ -38,7 +38,7 @@ public class Execute : Step
     [DataMember(Order = 102)]
     [DisplayName("Run As Administrator")]
     [Description("Enable this option to launch the executable with administrator privileges.")]
-    public ExpressionValue<bool>? RunAsAdministrator { get; set; }
+    public ExpressionValue<bool> RunAsAdministrator { get; set; }
 
     /// <summary>
     /// Gets or sets the exit code of the executed file.
@@ -47,7 +47,7 @@ public class Execute : Step
     [DisplayName("Exit Code")]
     [Description("The executable's exit code.")]
     [Output(true)]
-    public ExpressionValue<int>? ExitCode { get; set; }
+    public ExpressionValue<int> ExitCode { get; set; }
 
     /// <inheritdoc />
     public override async Task ExecuteAsync(BuildContext context, CancellationToken cancellationToken = default)
@@ -85,7 +85,7 @@ public class Execute : Step
         {
             foreach (var executablePath in executablePaths)
             {
-                using var process = new Process();
+                using var process = new System.Diagnostics.Process();
 
                 // Nothing is redirected here, so the default shell-execute start is kept. That is
                 // what lets the "runas" verb below request elevation.

@@ -31,7 +31,7 @@ public class Import : Step
     [DataMember(Order = 100)]
     [DisplayName("Database")]
     [Description("The database to import into.")]
-    public ExpressionValue<string>? Database { get; set; }
+    public ExpressionValue<string> Database { get; set; }
         
     /// <summary>
     /// Gets or sets the code of the target company.
@@ -39,7 +39,7 @@ public class Import : Step
     [DataMember(Order = 101)]
     [DisplayName("Company")]
     [Description("The company to import into.")]
-    public ExpressionValue<string>? Company { get; set; }
+    public ExpressionValue<string> Company { get; set; }
         
     /// <summary>
     /// Gets or sets the value indicating whether data will be imported into the system database.
@@ -56,7 +56,7 @@ public class Import : Step
     [DataMember(Order = 103)]
     [DisplayName("Definition")]
     [Description("The path to the import definition file (.dtt).")]
-    public ExpressionValue<string>? Definition { get; set; }
+    public ExpressionValue<string> Definition { get; set; }
         
     /// <summary>
     /// Gets or sets the path to the file to be imported.
@@ -64,7 +64,7 @@ public class Import : Step
     [DataMember(Order = 104)]
     [DisplayName("Path")]
     [Description("The path to the file to be imported.")]
-    public ExpressionValue<string>? Path { get; set; }
+    public ExpressionValue<string> Path { get; set; }
         
     /// <summary>
     /// Gets the additional import parameters.
@@ -232,7 +232,7 @@ public class Import : Step
         {
             string output;
                 
-            using (var process = new Process())
+            using (var process = new System.Diagnostics.Process())
             {
                 // UseShellExecute must be false for RedirectStandardOutput to work.
                 process.StartInfo = new ProcessStartInfo(dttPath, dttArguments.ToString())

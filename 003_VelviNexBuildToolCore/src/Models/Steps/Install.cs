@@ -33,7 +33,7 @@ public class Install : Step
     [DataMember(Order = 100)]
     [DisplayName("Path")]
     [Description("The path to the MSI package.")]
-    public ExpressionValue<string>? Path { get; set; }
+    public ExpressionValue<string> Path { get; set; }
         
     /// <summary>
     /// Gets or sets the installation mode.
@@ -154,7 +154,7 @@ public class Install : Step
         {
             int exitCode;
                 
-            using (var process = new Process())
+            using (var process = new System.Diagnostics.Process())
             {
                 // The "runas" verb requests elevation and relies on the default shell-execute
                 // start, so output cannot be redirected. The log file is read instead.
@@ -171,9 +171,9 @@ public class Install : Step
                 
             // The log file is read after the process has been disposed, once msiexec has released
             // it.
-            if (File.Exists(logPath))
+            if (System.IO.File.Exists(logPath))
             {
-                var output = await File.ReadAllTextAsync(logPath, cancellationToken).ConfigureAwait(false);
+                var output = await System.IO.File.ReadAllTextAsync(logPath, cancellationToken).ConfigureAwait(false);
                 context.Log(output);
             }
 

@@ -22,7 +22,7 @@ public class Message : Step
     [DataMember(Order = 100)]
     [DisplayName("Text")]
     [Description("The message text.")]
-    public ExpressionValue<string>? Text { get; set; }
+    public ExpressionValue<string> Text { get; set; }
         
     /// <summary>
     /// Gets or sets the buttons to display.
@@ -30,7 +30,7 @@ public class Message : Step
     [DataMember(Order = 101)]
     [DisplayName("Buttons")]
     [Description("The list of displayed buttons, separated by a comma.")]
-    public ExpressionValue<string>? Buttons { get; set; }
+    public ExpressionValue<string> Buttons { get; set; }
         
     /// <summary>
     /// Get the button selected by the user.
@@ -39,7 +39,7 @@ public class Message : Step
     [DisplayName("Result")]
     [Description("The selected button.")]
     [Output(true)]
-    public ExpressionValue<string>? Result { get; set; }
+    public ExpressionValue<string> Result { get; set; }
 
     /// <inheritdoc />
     public override async Task ExecuteAsync(BuildContext context, CancellationToken cancellationToken = default)

@@ -29,7 +29,7 @@ public class PowerShell : Step
     [DataMember(Order = 100)]
     [DisplayName("Path")]
     [Description("The path to the PowerShell script file.")]
-    public ExpressionValue<string>? Path { get; set; }
+    public ExpressionValue<string> Path { get; set; }
 
     /// <summary>
     /// Gets the parameters passed into the script.
@@ -46,7 +46,7 @@ public class PowerShell : Step
     [DisplayName("Results")]
     [Description("The full data set returned from the script.")]
     [Output(true)]
-    public ExpressionValue<DataSet>? Results { get; set; }
+    public ExpressionValue<DataSet> Results { get; set; }
 
     /// <summary>
     /// Gets the first DataTable result from the executed script.
@@ -55,7 +55,7 @@ public class PowerShell : Step
     [DisplayName("Table Result")]
     [Description("The first table returned from the script.")]
     [Output(true)]
-    public ExpressionValue<DataTable>? TableResult { get; set; }
+    public ExpressionValue<DataTable> TableResult { get; set; }
 
     /// <summary>
     /// Gets the first result value from the executed script.
@@ -64,7 +64,7 @@ public class PowerShell : Step
     [DisplayName("Scalar Result")]
     [Description("The first result value returned from the script.")]
     [Output(true)]
-    public ExpressionValue<object>? ScalarResult { get; set; }
+    public ExpressionValue<object> ScalarResult { get; set; }
 
     /// <inheritdoc />
     public override async Task ExecuteAsync(BuildContext context, CancellationToken cancellationToken = default)

@@ -19,22 +19,22 @@ namespace VelviNex.BuildTool.Core.Models.Steps
         [DataMember(Order = 100)]
         [DisplayName("Server URL")]
         [Description("The Reporting Services server URL.")]
-        public ExpressionValue<string>? Server { get; set; }
+        public ExpressionValue<string> Server { get; set; }
 
         [DataMember(Order = 101)]
         [DisplayName("Path")]
         [Description("The path to the report item to be uploaded.")]
-        public ExpressionValue<string>? Path { get; set; }
+        public ExpressionValue<string> Path { get; set; }
 
         [DataMember(Order = 102)]
         [DisplayName("Target Folder")]
         [Description("The folder path to upload the report item to.")]
-        public ExpressionValue<string>? TargetFolderPath { get; set; }
+        public ExpressionValue<string> TargetFolderPath { get; set; }
 
         [DataMember(Order = 103)]
         [DisplayName("Shared Data Source Folder")]
         [Description("The folder path on the server containing shared data sources.")]
-        public ExpressionValue<string>? SharedDataSourceFolder { get; set; }
+        public ExpressionValue<string> SharedDataSourceFolder { get; set; }
 
         public override async Task ExecuteAsync(BuildContext context, CancellationToken cancellationToken = default)
         {

@@ -11,8 +11,8 @@ namespace VelviNex.BuildTool.Core.Models.Steps
     /// <summary>
     /// A build step that imports UDI configuration to the database.
     /// </summary>
-    [DataContract(Namespace = Project.DefaultNamespace)]
-    [StepInfo(name: "Udi", title: "Import UDI", description: "Import a UDI definition file.")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
+    [StepInfo(name: "Udi", displayName: "Import UDI", description: "Import a UDI definition file.")]
     public class Udi : Step
     {
         private static readonly string[] ElementFields = new string[]
@@ -44,7 +44,7 @@ namespace VelviNex.BuildTool.Core.Models.Steps
         [DataMember(Order = 100)]
         [DisplayName("Database")]
         [Description("The database to import the UDI into.")]
-        public ExpressionValue<string>? Database { get; set; } = null;
+        public ExpressionValue<string> Database { get; set; } = null;
 
         /// <summary>
         /// Gets or sets the path to the UDI.
@@ -52,7 +52,7 @@ namespace VelviNex.BuildTool.Core.Models.Steps
         [DataMember(Order = 101)]
         [DisplayName("Path")]
         [Description("The path to the UDI to be imported.")]
-        public ExpressionValue<string>? Path { get; set; } = null;
+        public ExpressionValue<string> Path { get; set; } = null;
 
         /// <summary>
         /// Gets or sets the name of the UDI.
@@ -60,7 +60,7 @@ namespace VelviNex.BuildTool.Core.Models.Steps
         [DataMember(Order = 102)]
         [DisplayName("UDI Name")]
         [Description("The name of the UDI to import as.")]
-        public ExpressionValue<string>? Name { get; set; } = null;
+        public ExpressionValue<string> Name { get; set; } = null;
 
         /// <summary>
         /// Executes the step.
@@ -72,7 +72,7 @@ namespace VelviNex.BuildTool.Core.Models.Steps
         public override async Task ExecuteAsync(BuildContext context, CancellationToken cancellationToken = default)
         {
             string databaseName = await context.ResolveValueAsync<string>(nameof(this.Database), this.Database, cancellationToken: cancellationToken).ConfigureAwait(false);
-            ICollection<string> udiPaths = await context.ResolveFilePathsAsync(nameof(this.Path), this.Path, pattern: "*.udf", cancellationToken: cancellationToken).ConfigureAwait(false);
+            ICollection<string> udiPaths = await context.ResolveFilePathsAsync(nameof(this.Path), this.Path, expansionFilter: "*.udf", cancellationToken: cancellationToken).ConfigureAwait(false);
             string? udiName = await context.ResolveValueAsync<string?>("UDI Name", this.Name, cancellationToken: cancellationToken).ConfigureAwait(false);
 
             // The database is checked before the resolved paths are, so a missing database fails

@@ -7,8 +7,8 @@ namespace VelviNex.BuildTool.Core.Models.Steps
     /// <summary>
     /// A build step that imports workflows to the system.
     /// </summary>
-    [DataContract(Namespace = Project.DefaultNamespace)]
-    [StepInfo(name: "Workflow", title: "Import Workflow", description: "Import a workflow definition file.")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
+    [StepInfo(name: "Workflow", displayName: "Import Workflow", description: "Import a workflow definition file.")]
     public class Workflow : Step
     {
         /// <summary>
@@ -17,7 +17,7 @@ namespace VelviNex.BuildTool.Core.Models.Steps
         [DataMember(Order = 100)]
         [DisplayName("Path")]
         [Description("The path to the workflow definition to be imported.")]
-        public ExpressionValue<string>? Path { get; set; } = null;
+        public ExpressionValue<string> Path { get; set; } = null;
 
         /// <summary>
         /// Executes the step.
@@ -27,7 +27,7 @@ namespace VelviNex.BuildTool.Core.Models.Steps
         /// <returns>A task that represents the base import operation.</returns>
         public override async Task ExecuteAsync(BuildContext context, CancellationToken cancellationToken = default)
         {
-            ICollection<string> workflowPaths = await context.ResolveFilePathsAsync(nameof(this.Path), this.Path, pattern: "*.xoml", cancellationToken: cancellationToken).ConfigureAwait(false);
+            ICollection<string> workflowPaths = await context.ResolveFilePathsAsync(nameof(this.Path), this.Path, expansionFilter: "*.xoml", cancellationToken: cancellationToken).ConfigureAwait(false);
 
             // A null result means the path did not resolve. An empty result only means no *.xoml
             // files matched.
@@ -69,7 +69,7 @@ namespace VelviNex.BuildTool.Core.Models.Steps
             string? sourceRulesPath = System.IO.Path.ChangeExtension(sourceWorkflowPath, ".rules");
 
             // The rules file is optional; without it, only the workflow definition is copied.
-            if (!File.Exists(sourceRulesPath))
+            if (!System.IO.File.Exists(sourceRulesPath))
             {
                 sourceRulesPath = null;
             }
@@ -80,17 +80,17 @@ namespace VelviNex.BuildTool.Core.Models.Steps
             string rulesPath = System.IO.Path.ChangeExtension(workflowPath, ".rules");
 
             context.Log($"Copying workflow definition file to {workflowPath}");
-            File.Copy(sourceWorkflowPath, workflowPath, overwrite: true);
+            System.IO.File.Copy(sourceWorkflowPath, workflowPath, overwrite: true);
 
             if (sourceRulesPath is not null)
             {
                 context.Log($"Copying workflow definition rules file to {rulesPath}");
-                File.Copy(sourceRulesPath, rulesPath, overwrite: true);
+                System.IO.File.Copy(sourceRulesPath, rulesPath, overwrite: true);
             }
-            else if (File.Exists(rulesPath))
+            else if (System.IO.File.Exists(rulesPath))
             {
                 context.Log($"Deleting workflow definition rules file from {rulesPath}");
-                File.Delete(rulesPath);
+                System.IO.File.Delete(rulesPath);
             }
         }
     }

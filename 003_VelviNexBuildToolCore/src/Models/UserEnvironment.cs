@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace VelviNex.BuildTool.Core.Models
+{
+    /// <summary>
+    /// Represents the author of a process; its data is kept through a load and save.
+    /// </summary>
+    [DataContract(Namespace = "http://www.velvinex.com/buildtools")]
+    public class UserEnvironment : BaseObject
+    {
+    }
+}
