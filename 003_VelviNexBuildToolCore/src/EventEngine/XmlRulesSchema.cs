@@ -66,6 +66,13 @@ namespace VelviNex.BuildTool.Core.EventEngine
             {
                 await rule.LoadAsync(context, cancellationToken).ConfigureAwait(false);
             }
+
+            // Rule sets are saved after the rules, since they link to their rules by name.
+            Validate();
+            foreach (var rule in GetRules().OrderBy(r => r.IsRuleSet))
+            {
+                await rule.SaveAsync(context, context.Credentials.Database, context.Credentials.CompanyCode, false, cancellationToken).ConfigureAwait(false);
+            }
         }
 
         /// <summary>
