@@ -32,8 +32,22 @@ public sealed class SqlServerFixture : IDisposable
     public void Dispose() => _server.Dispose();
 }
 
+/// <summary>
+/// The service, hosted in memory with its package and job folders in a folder of their own.
+/// </summary>
+public sealed class ServiceFixture : Microsoft.AspNetCore.Mvc.Testing.WebApplicationFactory<Program>
+{
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "velvinex-service-" + Guid.NewGuid().ToString("N"));
+
+    protected override void ConfigureWebHost(Microsoft.AspNetCore.Hosting.IWebHostBuilder builder)
+    {
+        builder.UseSetting("Service:PackageFolder", Path.Combine(_folder, "packages"));
+        builder.UseSetting("Service:JobFolder", Path.Combine(_folder, "jobs"));
+    }
+}
+
 [CollectionDefinition("sql")]
-public class SqlCollection : ICollectionFixture<SqlServerFixture>
+public class SqlCollection : ICollectionFixture<SqlServerFixture>, ICollectionFixture<ServiceFixture>
 {
 }
 

@@ -47,6 +47,7 @@ namespace VelviNex.BuildTool.Client.Service.Controllers
             {
                 stream = new MemoryStream();
                 await package.SaveAsync(stream, cancellationToken).ConfigureAwait(false);
+                stream.Position = 0;
                 var result = new FileStreamResult(stream, "application/octet-stream");
                 stream = null;
                 return result;
