@@ -660,17 +660,9 @@ namespace VelviNex.ReportingServices
             // Only the attributed properties not marked read-only are written back, converted to
             // invariant-culture strings. After all writes the item is refreshed, so properties
             // that the server computes or normalises are read back.
-            var serverProperties =
-                from clrProperty in item.GetType().GetProperties()
-                from ssrsProperty in (clrProperty.GetCustomAttributes(typeof(SsrsPropertyAttribute), false)).Cast<SsrsPropertyAttribute>()
-                where !ssrsProperty.IsReadOnly
-                select new Microsoft.ReportingServices.ReportService2010.Property()
-                {
-                    Name = ssrsProperty.PropertyName,
-                    Value = (string)Convert.ChangeType(clrProperty.GetValue(item, null), typeof(string), CultureInfo.InvariantCulture)
-                };
+            var serverProperties = GetServerProperties(item);
             
-            await this.ReportService.SetPropertiesAsync(null, item.Path, serverProperties.ToArray()).ConfigureAwait(false);
+            await this.ReportService.SetPropertiesAsync(null, item.Path, serverProperties).ConfigureAwait(false);
 
             Report report = item as Report;
             if (report != null)

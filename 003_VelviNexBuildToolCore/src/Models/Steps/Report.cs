@@ -39,9 +39,10 @@ namespace VelviNex.BuildTool.Core.Models.Steps
         public override async Task ExecuteAsync(BuildContext context, CancellationToken cancellationToken = default)
         {
             var reportServer = await context.ResolveValueAsync("Server URL", Server, cancellationToken: cancellationToken).ConfigureAwait(false);
-            // Only files matching "*.rdl" are collected; a null list means the path did not
-            // resolve and fails the step, while an empty list ends it with a log message.
-            var (reportPathRoot, reportPaths) = await context.ResolveFileStructureAsync("Path", Path, true, "*.rdl", cancellationToken: cancellationToken).ConfigureAwait(false);
+            // Every file is collected (reports, data sources, data sets and resources) with its full
+            // path, which the importer reads; a null list means the path did not resolve and fails
+            // the step, while an empty list ends it with a log message.
+            var (reportPathRoot, reportPaths) = await context.ResolveFileStructureAsync("Path", Path, true, "*", relativePaths: false, cancellationToken: cancellationToken).ConfigureAwait(false);
             var targetPath = await context.ResolveValueAsync("Target Folder", TargetFolderPath, cancellationToken: cancellationToken).ConfigureAwait(false);
             var sharedDataSourcePath = await context.ResolveValueAsync("Shared Data Source Folder", SharedDataSourceFolder, cancellationToken: cancellationToken).ConfigureAwait(false);
 
@@ -106,7 +107,7 @@ namespace VelviNex.BuildTool.Core.Models.Steps
                     {
                         try
                         {
-                            serverCurrentFolder = await reports.LoadReportFolderAsync(reportItem.Folder.Path, false, false, false, new CatalogItemType[] { CatalogItemType.Component })
+                            serverCurrentFolder = await reports.LoadReportFolderAsync(reportItem.Folder.Path, false, false, false, new CatalogItemType[] { CatalogItemType.DataSource })
                                 .ConfigureAwait(false);
                         }
                         catch
@@ -151,7 +152,7 @@ namespace VelviNex.BuildTool.Core.Models.Steps
                             {
                                 try
                                 {
-                                    serverSharedDataSourceFolder = await reports.LoadReportFolderAsync(sharedDataSourcePath, false, false, false, new CatalogItemType[] { CatalogItemType.Component })
+                                    serverSharedDataSourceFolder = await reports.LoadReportFolderAsync(sharedDataSourcePath, false, false, false, new CatalogItemType[] { CatalogItemType.DataSource })
                                         .ConfigureAwait(false);
                                 }
                                 catch
