@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
-using VelviNex.UI.Extensions.DragAdorner;
 
 public class DragBehavior
 {
