@@ -24,6 +24,8 @@ public class DatabaseTests
 
     private DatabaseAccess Database => new(_sql.Credentials());
 
+    private static SqlParameter Text(string name, string value) => new(name, SqlDbType.NVarChar, 260) { Value = (object)value ?? DBNull.Value };
+
     private async Task<(StatusResult status, string log)> RunAsync(Step step, params (string name, string text)[] files)
     {
         var process = new Process();
@@ -45,11 +47,11 @@ public class DatabaseTests
         await database.EnsureFinancialsDatabaseExistsAsync("FINANCIALS", "DEMO");
         Assert.Contains("'NODB'", (await Assert.ThrowsAsync<BuildProcessException>(() => database.EnsureFinancialsDatabaseExistsAsync("NODB"))).Message);
         Assert.Contains("'NOPE'", (await Assert.ThrowsAsync<BuildProcessException>(() => database.EnsureFinancialsDatabaseExistsAsync("FINANCIALS", "NOPE"))).Message);
-        Assert.Equal("Demo Company", await database.ExecuteScalarAsync<string>("SELECT [NAME] FROM [M_COMPANY] WHERE [COMPANYCODE]=@Code", parameters: new SqlParameter("@Code", SqlDbType.NVarChar, 12) { Value = "demo" }));
+        Assert.Equal("Demo Company", await database.ExecuteScalarAsync<string>("SELECT [NAME] FROM [M_COMPANY] WHERE [COMPANYCODE]=@Code", parameters: Text("@Code", "demo")));
         var data = await database.ExecuteDataSetAsync("SELECT [COMPANYCODE] FROM [M_COMPANY]; SELECT TOP 1 [NAME] FROM [PSFSYSTEM]..[M_DATABASE] WITH(NOLOCK);");
         Assert.Equal(new object[] { "DEMO", "FINANCIALS" }, new[] { data.Tables[0].Rows[0][0], data.Tables[1].Rows[0][0] });
-        Assert.True(await database.RecordExistsAsync("M_COMPANY", "[COMPANYCODE]=N'DEMO'"));
-        Assert.False(await database.RecordExistsAsync("M_COMPANY", "[COMPANYCODE]=N'NONE'"));
+        Assert.True(await database.RecordExistsAsync("M_COMPANY", "[COMPANYCODE]=@Code", parameters: Text("@Code", "DEMO")));
+        Assert.False(await database.RecordExistsAsync("M_COMPANY", "[COMPANYCODE]=@Code", parameters: Text("@Code", "NONE")));
         await Assert.ThrowsAsync<SqlException>(() => database.ExecuteScalarAsync("SELECT 1", "FINANCIALS", new SqlCredentials("FINUSER", "wrong")));
     }
 
@@ -67,8 +69,8 @@ public class DatabaseTests
         var bad = await RunAsync(step, ("forms/Invoice.udf", Row(31, "X", "1")));
 
         Assert.Equal((StatusResult.Success, StatusResult.Success, StatusResult.Error), (first.status, second.status, bad.status));
-        Assert.Equal(2, await Database.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM [D_UDIELEMENT] WHERE [FORMNAME]=N'Invoice'"));
-        Assert.Equal("J", await Database.ExecuteScalarAsync<string>("SELECT [DESCRIPTION] FROM [D_UDIJNLFMT] WHERE [FORMNAME]=N'Invoice'"));
+        Assert.Equal(2, await Database.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM [D_UDIELEMENT] WHERE [FORMNAME]=@Form", parameters: Text("@Form", "Invoice")));
+        Assert.Equal("J", await Database.ExecuteScalarAsync<string>("SELECT [DESCRIPTION] FROM [D_UDIJNLFMT] WHERE [FORMNAME]=@Form", parameters: Text("@Form", "Invoice")));
         Assert.Contains("do not match", bad.log);
     }
 
@@ -79,8 +81,8 @@ public class DatabaseTests
         var step = new Workflow { Title = "Workflow", Path = "wf" };
         (string, string)[] files = { ("wf/Approve.xoml", "<Workflow />"), ("wf/Approve.rules", "<Rules />") };
         async Task SetFolderAsync(string path) => await Database.ExecuteAsync(
-            "DELETE FROM [PSFSYSTEM]..[PSF_SETTINGS] WHERE [SETTINGCLASS]=N'WORKFLOW_ENGINE'; INSERT INTO [PSFSYSTEM]..[PSF_SETTINGS]([SETTINGCLASS],[SETTING],[SETTINGVALUE]) SELECT N'WORKFLOW_ENGINE', N'SOURCE_DIR', @Path WHERE @Path IS NOT NULL;",
-            parameters: new SqlParameter("@Path", SqlDbType.NVarChar, 260) { Value = (object)path ?? DBNull.Value });
+            "DELETE FROM [PSFSYSTEM]..[PSF_SETTINGS] WHERE [SETTINGCLASS]=@Class; INSERT INTO [PSFSYSTEM]..[PSF_SETTINGS]([SETTINGCLASS],[SETTING],[SETTINGVALUE]) SELECT @Class, @Setting, @Path WHERE @Path IS NOT NULL;",
+            parameters: new[] { Text("@Class", "WORKFLOW_ENGINE"), Text("@Setting", "SOURCE_DIR"), Text("@Path", path) });
 
         await SetFolderAsync(folder);
         var copied = await RunAsync(step, files);
@@ -146,10 +148,10 @@ public class DatabaseTests
         }
 
         var database = Database;
-        Assert.Equal(1, await database.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM [M_RULE] WHERE [NAME]=N'Nightly Post'"));
-        var text = await database.ExecuteScalarAsync<string>("SELECT [RULE_TEXT] FROM [D_RULETEXT] WHERE [RULE_ID]=(SELECT [ID] FROM [M_RULE] WHERE [NAME]=N'Nightly Post')");
+        Assert.Equal(1, await database.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM [M_RULE] WHERE [NAME]=@Name", parameters: Text("@Name", "Nightly Post")));
+        var text = await database.ExecuteScalarAsync<string>("SELECT [RULE_TEXT] FROM [D_RULETEXT] WHERE [RULE_ID]=(SELECT [ID] FROM [M_RULE] WHERE [NAME]=@Name)", parameters: Text("@Name", "Nightly Post"));
         Assert.Equal("post journals", RuleEncryption.DecryptRuleText(text));
         Assert.Equal("PERIOD", await database.ExecuteScalarAsync<string>("SELECT [VARIABLE_NAME] FROM [D_RULE_PARAMS]"));
-        Assert.Equal(1, await database.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM [L_RULESET] WHERE [RULESET_ID]=(SELECT [ID] FROM [M_RULE] WHERE [NAME]=N'Month End')"));
+        Assert.Equal(1, await database.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM [L_RULESET] WHERE [RULESET_ID]=(SELECT [ID] FROM [M_RULE] WHERE [NAME]=@Name)", parameters: Text("@Name", "Month End")));
     }
 }

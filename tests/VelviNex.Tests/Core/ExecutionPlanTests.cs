@@ -44,6 +44,7 @@ public class ExecutionPlanTests
         process.Steps.Add(new Message
         {
             Title = "Context",
+            Text = ExpressionValue<string>.FromExpression(ExpressionType.Parameter, "Name"),
             Buttons = ExpressionValue<string>.FromExpression(ExpressionType.Context, "TaskName"),
             Result = Parameter<string>("task")
         });
@@ -69,6 +70,7 @@ public class ExecutionPlanTests
         Assert.Contains("note text", plan.Tasks[3].Result.Log);
         Assert.Equal("notes.txt", values["path"]);
         Assert.Equal("Context", values["task"]);
+        Assert.Contains("Parameter 'Text' = 'World'", plan.Tasks[4].Result.Log);
     }
 
     [Fact]
