@@ -375,7 +375,7 @@ internal sealed class TdsSession
                 response.WriteDone(doneToken, DoneCount | DoneMore, result.RowCount);
             }
         }
-        catch (Exception ex) when (ex is SqliteException or InvalidOperationException or NotSupportedException or FormatException)
+        catch (Exception ex)
         {
             response.WriteError(50000, 16, ex.Message);
             response.WriteDone(inProcedure ? DoneProc : Done, DoneError, 0);

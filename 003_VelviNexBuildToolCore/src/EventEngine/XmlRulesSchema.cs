@@ -58,7 +58,8 @@ namespace VelviNex.BuildTool.Core.EventEngine
         
         /// <summary>
         /// Loads rules one at a time in GetRules order, awaiting each before the next, so a failure
-        /// stops the remaining loads.
+        /// stops the remaining loads; then validates them and saves them into the credentials'
+        /// database and company.
         /// </summary>
         public async Task LoadAsync(BuildContext context, CancellationToken cancellationToken = default)
         {
