@@ -50,7 +50,9 @@ namespace VelviNex.BuildTool.Core
                 {
                     Array.Resize(ref _buffer, (int)Math.Max(length, _buffer.Length * 2L));
                 }
-                else if (length > _length)
+
+                // Bytes left from before a truncation read as zero once the data grows again.
+                if (length > _length)
                 {
                     Array.Clear(_buffer, (int)_length, (int)(length - _length));
                 }

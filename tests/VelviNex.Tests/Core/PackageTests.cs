@@ -66,6 +66,20 @@ public class PackageTests
     }
 
     [Fact]
+    public async Task FileDataReplacedByShorterDataReadsBackFromTheStartOfEachOpenedStream()
+    {
+        using var file = await VelviNex.BuildTool.Core.Models.File.CreateAsync("a.txt", "0123456789"u8.ToArray());
+        await file.SetDataAsync("abcd"u8.ToArray());
+        using var first = file.Open();
+        using var second = file.Open();
+        first.ReadByte();
+
+        Assert.Equal(4, file.GetSize());
+        Assert.Equal("abcd", new StreamReader(second).ReadToEnd());
+        Assert.Equal(VelviNex.BuildTool.Core.Crc32.Calculate("abcd"u8), file.Crc32);
+    }
+
+    [Fact]
     public void StepDescriptorsListEveryStepAndCreateAndCloneNewSteps()
     {
         var descriptors = StepDescriptor.EnumerateLatest().ToDictionary(d => d.Name);
