@@ -74,6 +74,22 @@ public class ExecutionPlanTests
     }
 
     [Fact]
+    public async Task PasswordsAreMaskedInTheLogAndUnknownNamesResolveToNothing()
+    {
+        var process = new Process();
+        process.Parameters.Add(new Parameter { Name = "Secret", Type = ParameterType.Password });
+        process.Steps.Add(new Message { Title = "Login", Text = "pw=$(Secret)$(Unknown)" });
+        using var package = await Packages.CreateAsync(process);
+
+        using var plan = await Packages.PlanAsync(package, Packages.NoDatabase, new Dictionary<string, object> { ["Secret"] = "hunter2" });
+        await plan.ExecuteAsync();
+
+        var log = plan.Tasks[0].Result.Log;
+        Assert.Contains("Parameter 'Text' = '**********'", log);
+        Assert.DoesNotContain("hunter2", log);
+    }
+
+    [Fact]
     public async Task RunStopsAtTheFirstFailingStep()
     {
         var process = new Process();
