@@ -24,6 +24,11 @@ namespace VelviNex.BuildTool.Core.Serialization
         private int? _readNext;
 
         /// <summary>
+        /// Set when the last field ended at a field delimiter, so one more field follows it.
+        /// </summary>
+        private bool _afterDelimiter;
+
+        /// <summary>
         /// Gets the field delimiter used by this instance.
         /// </summary>
         public char FieldDelimiter { get; }
@@ -96,7 +101,7 @@ namespace VelviNex.BuildTool.Core.Serialization
             var values = new List<string>();
             string value;
             // ReadField returns null once it consumes the line delimiter or reaches the end. So
-            // "a,b\r\n" gives [a, b], and a trailing delimiter as in "a,\r\n" gives only [a].
+            // "a,b\r\n" gives [a, b], and a trailing delimiter as in "a,\r\n" gives [a, ""].
             while ((value = ReadField()) != null)
             {
                 values.Add(value);
@@ -176,13 +181,14 @@ namespace VelviNex.BuildTool.Core.Serialization
             {
                 if (IsAtNewLine())
                 {
-                    return;
+                    break;
                 }
 
                 ReadNext();
             }
 
-            if (PeekNext() == FieldDelimiter)
+            _afterDelimiter = PeekNext() == FieldDelimiter;
+            if (_afterDelimiter)
             {
                 ReadNext();
             }
@@ -193,6 +199,13 @@ namespace VelviNex.BuildTool.Core.Serialization
         /// </summary>
         private string ReadField()
         {
+            // A field delimiter at the end of the line or input is followed by an empty field.
+            if (_afterDelimiter && (PeekNext() < 0 || IsAtNewLine()))
+            {
+                _afterDelimiter = false;
+                return string.Empty;
+            }
+
             if (PeekNext() < 0)
             {
                 return null;

@@ -61,7 +61,7 @@ public class DatabaseTests
     [Fact]
     public async Task UdiStepLoadsElementAndJournalRowsReplacingTheFormsOldRows()
     {
-        var udf = Row(32, "X", "1") + Row(32, "X", "2") + "\r\n" + Row(16, "X", "J");
+        var udf = Row(32, "X", "1") + Row(32, "X", "2") + "\r\n" + Row(16, "X", "J") + Row(15, "X", "K").Replace("\r\n", ",\r\n");
         var step = new Udi { Title = "UDI", Database = "FINANCIALS", Path = "forms" };
 
         var first = await RunAsync(step, ("forms/Invoice.udf", udf));
@@ -70,7 +70,7 @@ public class DatabaseTests
 
         Assert.Equal((StatusResult.Success, StatusResult.Success, StatusResult.Error), (first.status, second.status, bad.status));
         Assert.Equal(2, await Database.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM [D_UDIELEMENT] WHERE [FORMNAME]=@Form", parameters: Text("@Form", "Invoice")));
-        Assert.Equal("J", await Database.ExecuteScalarAsync<string>("SELECT [DESCRIPTION] FROM [D_UDIJNLFMT] WHERE [FORMNAME]=@Form", parameters: Text("@Form", "Invoice")));
+        Assert.Equal(2, await Database.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM [D_UDIJNLFMT] WHERE [FORMNAME]=@Form AND [DESCRIPTION] IN ('J','K')", parameters: Text("@Form", "Invoice")));
         Assert.Contains("do not match", bad.log);
     }
 

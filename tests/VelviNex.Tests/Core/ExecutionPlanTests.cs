@@ -95,7 +95,7 @@ public class ExecutionPlanTests
         var process = new Process();
         process.Steps.Add(new PowerShell { Title = "Fails", Path = "fail.ps1" });
         process.Steps.Add(new Message { Title = "After", Text = "not reached" });
-        using var package = await Packages.CreateAsync(process, ("fail.ps1", "throw 'broken'"));
+        using var package = await Packages.CreateAsync(process, ("fail.ps1", "Write-Error 'broken'; Write-Warning 'went on'"));
 
         using var plan = await Packages.PlanAsync(package, Packages.NoDatabase, new Dictionary<string, object>());
         var results = await plan.ExecuteAsync();
@@ -103,6 +103,7 @@ public class ExecutionPlanTests
         Assert.Equal(StatusResult.Error, results.Status);
         Assert.Equal(StatusResult.Error, Assert.Single(results.Steps).Status);
         Assert.Contains("broken", plan.Tasks[0].Result.Log);
+        Assert.Contains("went on", plan.Tasks[0].Result.Log);
         Assert.Equal(StatusResult.None, plan.Tasks[1].Result.Status);
     }
 
