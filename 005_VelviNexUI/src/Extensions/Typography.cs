@@ -50,21 +50,20 @@ public static class Typography
         // Array.Find returns a zeroed tuple when the class is absent, which would give size 0 as
         // the fallback.
         var props = Array.Find(Classes, c => c.Class == typographyClass);
-        var serviceProvider = new MarkupExtensionServiceProvider(dependencyObject, e.Property);
         // Each value comes from a theme resource keyed by class and property name, with the table
-        // entry as the fallback.
+        // entry as the fallback, and is provided for the property it is set on.
         dependencyObject.SetValue(TextElement.FontFamilyProperty,
             new TypographyThemeResourceExtension(typographyClass,
-                nameof(FontFamily), FontFamily).ProvideValue(serviceProvider));
+                nameof(FontFamily), FontFamily).ProvideValue(new MarkupExtensionServiceProvider(dependencyObject, TextElement.FontFamilyProperty)));
         dependencyObject.SetValue(TextElement.FontWeightProperty,
             new TypographyThemeResourceExtension(typographyClass,
-                nameof(FontWeight), props.FontWeight).ProvideValue(serviceProvider));
+                nameof(FontWeight), props.FontWeight).ProvideValue(new MarkupExtensionServiceProvider(dependencyObject, TextElement.FontWeightProperty)));
         dependencyObject.SetValue(TextElement.FontSizeProperty,
             new TypographyThemeResourceExtension(typographyClass,
-                "FontSize", props.FontSize).ProvideValue(serviceProvider));
+                "FontSize", props.FontSize).ProvideValue(new MarkupExtensionServiceProvider(dependencyObject, TextElement.FontSizeProperty)));
         dependencyObject.SetValue(System.Windows.Controls.TextBlock.LineHeightProperty,
             new TypographyThemeResourceExtension(typographyClass,
-                nameof(System.Windows.Controls.TextBlock.LineHeight), props.LineHeight).ProvideValue(serviceProvider));
+                nameof(System.Windows.Controls.TextBlock.LineHeight), props.LineHeight).ProvideValue(new MarkupExtensionServiceProvider(dependencyObject, System.Windows.Controls.TextBlock.LineHeightProperty)));
         dependencyObject.SetValue(System.Windows.Controls.TextBlock.TextTrimmingProperty,
             TextTrimming.None);
         // MaxHeight lets taller inline content grow a line instead of clipping it to the fixed
