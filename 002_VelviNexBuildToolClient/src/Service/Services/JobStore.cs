@@ -54,9 +54,9 @@ public class JobStore : IJobStore
             }
 
             var job = JsonSerializer.Deserialize<Job>(await File.ReadAllTextAsync(path, cancellationToken).ConfigureAwait(false));
-            var logPath = GetPath(jobId, ".log");
             if (includeLog)
             {
+                var logPath = GetPath(jobId, ".log");
                 job.Log = File.Exists(logPath) ? await File.ReadAllTextAsync(logPath, cancellationToken).ConfigureAwait(false) : string.Empty;
             }
 
