@@ -275,7 +275,8 @@ namespace VelviNex.BuildTool.Core
 
                 foreach (Models.File file in contents.Files)
                 {
-                    ZipArchiveEntry entry = archive.GetEntry(file.Name);
+                    ZipArchiveEntry entry = archive.GetEntry(file.Name)
+                        ?? throw new BuildPackageException($"The package is missing the file '{file.Name}'.");
 
                     using (Stream entryStream = entry.Open())
                     using (Stream fileStream = file.Open())

@@ -86,7 +86,7 @@ namespace VelviNex.BuildTool.Core
             {
                 ZipArchiveEntry entry = archive.GetEntry(file.Name);
 
-                if (entry.Crc32 != file.Crc32) // Compares the CRC from the header.
+                if (entry == null || entry.Crc32 != file.Crc32) // Compares the CRC from the header.
                 {
                     return false;
                 }

@@ -529,11 +529,11 @@ public static class Conversion
 
         // DateTime
         if (obj is DateTime dateVal)
-            return dateVal.ToString(SqlDateTimeFormat);
+            return dateVal.ToString(SqlDateTimeFormat, CultureInfo.InvariantCulture);
 
         // DateTimeOffset
         if (obj is DateTimeOffset dateOffsVal)
-            return dateOffsVal.ToString(SqlDateTimeFormat);
+            return dateOffsVal.ToString(SqlDateTimeFormat, CultureInfo.InvariantCulture);
 
         // TimeSpan
         if (obj is TimeSpan timeVal)
@@ -616,7 +616,7 @@ public static class Conversion
 
         // bool
         if (obj is bool boolVal)
-            return boolVal.ToString(CultureInfo.InvariantCulture);
+            return boolVal ? "1" : "0";
 
         // Guid
         if (obj is Guid guidVal)
@@ -807,7 +807,7 @@ public static class Conversion
             case System.Data.SqlDbType.Decimal:
             case System.Data.SqlDbType.Money:
             case System.Data.SqlDbType.SmallMoney: return To<decimal>(obj);
-            case System.Data.SqlDbType.Float:
+            case System.Data.SqlDbType.Float: return To<double>(obj);
             case System.Data.SqlDbType.Real: return To<float>(obj);
 
             case System.Data.SqlDbType.Binary:

@@ -128,7 +128,7 @@ namespace VelviNex.BuildTool.Core
 					}
 					else
 					{
-						value = Activator.CreateInstance(emctn);
+						value = default(ExpressionValue<Int32>);
 					}
 				}
 				else if (this.EnumType.IsInstanceOfType(value))

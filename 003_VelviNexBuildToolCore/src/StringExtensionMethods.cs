@@ -68,9 +68,9 @@ namespace VelviNex.BuildTool.Core
 		/// <returns>The string with the specified substring replaced with the specified replacement.</returns>
 		public static string Replace(this String value, Int32 from, Int32 length, String with)
 		{
-			// from must be below the string length. Example: "abcdef".Replace(1, 2, "X") gives
-			// "aXdef".
-			if (from >= value.Length)
+			// from may be at most the string length, where a zero-length segment is an insert.
+			// Example: "abcdef".Replace(1, 2, "X") gives "aXdef".
+			if (from > value.Length)
 			{
 				throw new ArgumentOutOfRangeException(nameof(from), from, "The specified from position exceeds the length of the string.");
 			}

@@ -324,7 +324,7 @@ namespace VelviNex.BuildTool.Core.Serialization
                     // Each table's column count is fixed by its first record. A longer record
                     // later in the same table makes Rows.Add throw; a shorter one leaves the
                     // remaining columns DBNull.
-                    if (table == null)
+                    if (table == null && values.Count > 0)
                     {
                         table = dataSet.Tables.Add();
                         for (var i = 0; i < values.Count; ++i)

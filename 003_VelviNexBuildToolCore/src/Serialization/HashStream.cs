@@ -139,12 +139,9 @@ namespace VelviNex.BuildTool.Core.Serialization
         /// <param name="disposing">Indicates whether the call to Dispose comes from within (rather than from the finalizer).</param>
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
-            {
-                // The wrapped stream is disposed along with this wrapper. The hash is not; its
-                // creator disposes it.
-                BaseStream.Dispose();
-            }
+            // The wrapped stream is left open for its owner, as the serializers promise. The hash
+            // is not disposed either; its creator disposes it.
+            base.Dispose(disposing);
         }
     }
 }

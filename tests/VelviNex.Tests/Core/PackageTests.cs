@@ -57,6 +57,35 @@ public class PackageTests
     }
 
     [Fact]
+    public async Task PackageMissingAListedFileIsRefusedAsInvalid()
+    {
+        var changed = Packages.Rewrite(await SavedPackageAsync(), "notes.txt", _ => null);
+        var states = new List<PackageSignatureState>();
+
+        await Assert.ThrowsAsync<BuildPackageException>(() => BuildPackage.LoadAsync(new MemoryStream(changed), state =>
+        {
+            states.Add(state);
+            return false;
+        }));
+
+        Assert.Equal(PackageSignatureState.Invalid, Assert.Single(states));
+    }
+
+    [Fact]
+    public void JsonSerializerLeavesTheCallersStreamOpen()
+    {
+        var serializer = new JsonObjectSerializer();
+        using var stream = new MemoryStream();
+
+        serializer.Serialize(stream, new Signatures { Process = "p" }, out _);
+        stream.Position = 0;
+        var read = serializer.Deserialize<Signatures>(stream, out _);
+
+        Assert.Equal("p", read.Process);
+        Assert.True(stream.CanRead && stream.CanWrite);
+    }
+
+    [Fact]
     public async Task ProcessNamingAnUnknownStepIsRefused()
     {
         var changed = Packages.Rewrite(await SavedPackageAsync(), "process.json", text => text.Replace("\"Message/", "\"Unknown/"));

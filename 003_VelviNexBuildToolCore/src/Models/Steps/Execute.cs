@@ -87,9 +87,9 @@ public class Execute : Step
             {
                 using var process = new System.Diagnostics.Process();
 
-                // Nothing is redirected here, so the default shell-execute start is kept. That is
-                // what lets the "runas" verb below request elevation.
-                process.StartInfo = new ProcessStartInfo(executablePath, arguments);
+                // Nothing is redirected here, so the shell-execute start is used where Windows has
+                // it. That is what lets the "runas" verb below request elevation.
+                process.StartInfo = new ProcessStartInfo(executablePath, arguments) { UseShellExecute = OperatingSystem.IsWindows() };
 
                 if (runAsAdministrator)
                     process.StartInfo.Verb = "runas";

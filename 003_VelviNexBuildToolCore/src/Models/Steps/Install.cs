@@ -156,10 +156,11 @@ public class Install : Step
                 
             using (var process = new System.Diagnostics.Process())
             {
-                // The "runas" verb requests elevation and relies on the default shell-execute
-                // start, so output cannot be redirected. The log file is read instead.
+                // The "runas" verb requests elevation and needs the shell-execute start, which
+                // Windows alone has, so output cannot be redirected. The log file is read instead.
                 process.StartInfo = new ProcessStartInfo("msiexec.exe", msiArguments.ToString())
                 {
+                    UseShellExecute = OperatingSystem.IsWindows(),
                     Verb = "runas"
                 };
                     

@@ -117,9 +117,9 @@ public class PowerShell : Step
                     script = await reader.ReadToEndAsync(cancellationToken).ConfigureAwait(false);
                 }
 
-                // Each script runs from its own directory. Embedded quotes are doubled so the
-                // quoted path stays valid PowerShell.
-                powershell.AddScript("Set-Location \"" + System.IO.Path.GetDirectoryName(path).Replace("\"", "\"\"") + "\"");
+                // Each script runs from its own directory, taken literally. Embedded single quotes
+                // are doubled so the quoted path stays valid PowerShell.
+                powershell.AddScript("Set-Location -LiteralPath '" + System.IO.Path.GetDirectoryName(path).Replace("'", "''") + "'");
                 powershell.AddScript(script);
             }
 

@@ -128,7 +128,7 @@ namespace VelviNex.BuildTool.Core.Models.Steps
 
                     // The shared folder steps are skipped when no shared data source folder is
                     // configured.
-                    if (match == null && sharedDataSourcePath != null)
+                    if (match == null && !string.IsNullOrEmpty(sharedDataSourcePath))
                     {
                         // look in local shared data source folder
                         if (sharedDataSourcePath.StartsWith(structure.Path, StringComparison.OrdinalIgnoreCase) ||
