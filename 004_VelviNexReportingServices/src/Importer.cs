@@ -250,11 +250,6 @@ namespace VelviNex.ReportingServices
 
         public async Task ImportAsync(Folder structure, IProgress<ProgressEvent> progress = null, CancellationToken cancellationToken = default)
         {
-            // The count is taken before parent folders are wrapped around the structure, so those
-            // added folders are not in it. Percentages can then pass 100, and an empty structure
-            // whose path is below the root makes the division fail.
-            var count = structure.AllItems.Count();
-
             if (CleanTarget)
             {
                 progress?.Report(new ProgressEvent { CurrentProgress = 0, OverallProgress = 34, Message = $"Cleaning target path." });
@@ -293,6 +288,9 @@ namespace VelviNex.ReportingServices
                 structure = parent;
             }
 
+            // The count is taken after the parent folders are wrapped around the structure, so
+            // they are counted among the items imported.
+            var count = structure.AllItems.Count();
             var processed = 0;
             var warnings = 0;
             progress?.Report(new ProgressEvent { CurrentProgress = 0, OverallProgress = 67, Message = "Importing definitions." });
@@ -311,8 +309,8 @@ namespace VelviNex.ReportingServices
 
                 foreach (var warning in warningList)
                 {
-                    // The same event instance is reused and mutated for each warning. A progress
-                    // handler that keeps references sees the last message on all of them.
+                    // ProgressEvent is a struct, so each Report call gets its own copy of the
+                    // event, holding this warning's message.
                     progressEvent.Message = $"{warning.Code}: {warning.Message}";
                     progressEvent.IsWarning = true;
                     progress?.Report(progressEvent);

@@ -139,8 +139,14 @@ namespace VelviNex.ReportingServices
 
         public void Dispose()
         {
-            ((IDisposable)ReportService).Dispose();
-            ((IDisposable)ExecutionService).Dispose();
+            try
+            {
+                ((IDisposable)ReportService).Dispose();
+            }
+            finally
+            {
+                ((IDisposable)ExecutionService).Dispose();
+            }
         }
 
         public System.Collections.Generic.IDictionary<string, ICollection<string>> StandardParameterValues { get; }
@@ -160,7 +166,7 @@ namespace VelviNex.ReportingServices
 
             // The caller's values are listed second, so they override a standard value with the
             // same key.
-            parameters = MergeReportParameterValues(parameters, this.StandardParameterValues);
+            parameters = MergeReportParameterValues(this.StandardParameterValues, parameters);
 
             if (parameters.Count == 0)
             {
@@ -202,7 +208,7 @@ namespace VelviNex.ReportingServices
                 throw new ArgumentException("Report item path cannot be empty", nameof(reportItemPath));
             }
 
-            parameters = MergeReportParameterValues(parameters, this.StandardParameterValues);
+            parameters = MergeReportParameterValues(this.StandardParameterValues, parameters);
 
             if (parameters.Count == 0)
             {
@@ -362,7 +368,7 @@ namespace VelviNex.ReportingServices
                     // example "&Region=N&Region=S".
                     foreach (var value in parameter.Value)
                     {
-                        queryBuilder.Append('&').Append(Uri.EscapeDataString(parameter.Key)).Append('=').Append(Uri.EscapeDataString(value));
+                        queryBuilder.Append('&').Append(Uri.EscapeDataString(parameter.Key)).Append(value == null ? ":IsNull=True" : "=" + Uri.EscapeDataString(value));
                     }
                 }
             }

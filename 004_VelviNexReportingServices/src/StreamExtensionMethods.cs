@@ -40,7 +40,7 @@ namespace VelviNex.ReportingServices
                 // The first pass adds 0. Later passes add the previous read before the next
                 // request is sized, so the final read of 0 adds nothing.
                 totalCountRead += countRead;
-                var countToRead = Math.Min(count - totalCountRead, 2048);
+                var countToRead = Math.Min(offset + count - totalCountRead, 2048);
                 countRead = await stream.ReadAsync(buffer, totalCountRead, countToRead, cancellationToken).ConfigureAwait(false);
             }
             while (countRead > 0);

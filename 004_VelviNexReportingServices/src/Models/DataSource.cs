@@ -83,11 +83,11 @@ namespace VelviNex.ReportingServices.Models
                     return;
                 }
 
-                // If the original string is expression based, turning this off means leaving the
-                // original string; otherwise only the expression flag is changed.
+                // If the original string is expression based, turning this on or off means using or
+                // leaving the original string; otherwise only the expression flag is changed.
                 if (Definition.OriginalConnectStringExpressionBased)
                 {
-                    Definition.UseOriginalConnectString = false;
+                    Definition.UseOriginalConnectString = value;
                 }
                 else
                 {
@@ -116,11 +116,7 @@ namespace VelviNex.ReportingServices.Models
                 Definition.CredentialRetrieval = value
                     ? CredentialRetrievalEnum.Integrated
                     : CredentialRetrievalEnum.None;
-                IsDefinitionModified = true;
-                OnPropertyChanged();
-                OnPropertyChanged(nameof(PromptForCredentials));
-                OnPropertyChanged(nameof(UseStoredCredentials));
-                OnPropertyChanged(nameof(UseNoCredentials));
+                OnCredentialsTypeChanged();
             }
         }
 

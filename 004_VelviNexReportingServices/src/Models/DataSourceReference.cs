@@ -144,11 +144,6 @@ namespace VelviNex.ReportingServices.Models
             // unchanged embedded definition are kept.
             if (EmbeddedDataSource == null || (object)EmbeddedDataSource.Definition != Item.Item)
             {
-                if (EmbeddedDataSource != null)
-                {
-                    EmbeddedDataSource.Name = Name;
-                }
-
                 if (IsEmbeddedDataSource)
                 {
                     EmbeddedDataSource = new DataSource((DataSourceDefinition)Item.Item);
@@ -156,6 +151,11 @@ namespace VelviNex.ReportingServices.Models
                 else
                 {
                     EmbeddedDataSource = null;
+                }
+
+                if (EmbeddedDataSource != null)
+                {
+                    EmbeddedDataSource.Name = Name;
                 }
             }
 

@@ -46,14 +46,14 @@ namespace VelviNex.ReportingServices.Models
                 throw new InvalidOperationException("Cannot access parent path.");
             }
 
-            if (path.StartsWith(".\\"))
+            if (path.StartsWith(".\\") || path.StartsWith("./"))
             {
-                path = Path + path.Substring(2);
+                path = path.Substring(2);
             }
 
             // Matching is case-insensitive, so "/Reports/Sales" under Path "/reports" leaves
-            // "/Sales".
-            if (path.StartsWith(Path, StringComparison.OrdinalIgnoreCase))
+            // "/Sales"; a sibling such as "/ReportsOld" is not under this folder.
+            if (path.StartsWith(Path, StringComparison.OrdinalIgnoreCase) && (path.Length == Path.Length || Path.EndsWith('/') || path[Path.Length] is '/' or '\\'))
             {
                 path = path.Substring(Path.Length);
             }

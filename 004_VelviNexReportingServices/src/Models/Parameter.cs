@@ -34,7 +34,7 @@ namespace VelviNex.ReportingServices.Models
                     // itself.
                     DisplayText = string.Empty;
                 }
-                else if (string.IsNullOrEmpty(DisplayText))
+                else if (string.IsNullOrWhiteSpace(DisplayText))
                 {
                     DisplayText = Name;
                 }

@@ -246,6 +246,10 @@ public class Report : ReportItemBase
             // earlier reference objects are lost whenever the definition is reassigned.
             SetDataSourceReferences(dataSourceReferences);
         }
+        else
+        {
+            SetDataSourceReferences(Array.Empty<DataSourceReference>());
+        }
     }
 
     /// <summary>

@@ -155,7 +155,7 @@ public abstract class ReportItemBase : ReportObject<CatalogItem>
     /// Gets the virtual path of the item.
     /// </summary>
     [SsrsProperty("VirtualPath", IsReadOnly = true)]
-    public string VirtualPath => Item.Path;
+    public string VirtualPath => Item.VirtualPath;
 
     /// <summary>
     /// Gets the virtual path of the parent folder of the report item.
@@ -774,13 +774,14 @@ public abstract class ReportItemBase : ReportObject<CatalogItem>
     /// </remarks>
     public void ShrinkDefinition()
     {
-        // Returns when already updating, so the base update path cannot shrink twice; non-XML
+        // Also runs inside UpdateDefinition, whose updating flag is restored afterwards; non-XML
         // definitions are left untouched.
-        if (Definition == null || Definition.Length == 0 || _isDefinitionUpdating || !IsDefinitionXml)
+        if (Definition == null || Definition.Length == 0 || !IsDefinitionXml)
         {
             return;
         }
 
+        var wasDefinitionUpdating = _isDefinitionUpdating;
         try
         {
             _isDefinitionUpdating = true;
@@ -806,7 +807,7 @@ public abstract class ReportItemBase : ReportObject<CatalogItem>
         }
         finally
         {
-            _isDefinitionUpdating = false;
+            _isDefinitionUpdating = wasDefinitionUpdating;
         }
     }
 }

@@ -52,8 +52,8 @@ namespace VelviNex.ReportingServices.RenderFormats
 
             if (JavaScript.HasValue) { dictionary.Add("JavaScript", (JavaScript.Value ? "true" : "false")); }
             if (OutlookCompat.HasValue) { dictionary.Add("OutlookCompat", (OutlookCompat.Value ? "true" : "false")); }
-            // The server option name contains a space, "MHTML Fragment", and must be kept exactly.
-            if (MHtmlFragment.HasValue) { dictionary.Add("MHTML Fragment", (MHtmlFragment.Value ? "true" : "false")); }
+            // Each name becomes an XML element of the device info, so it holds no space.
+            if (MHtmlFragment.HasValue) { dictionary.Add("MHTMLFragment", (MHtmlFragment.Value ? "true" : "false")); }
             // The enum is sent by its member name.
             if (DataVisualizationFitSizing.HasValue) { dictionary.Add("DataVisualizationFitSizing", DataVisualizationFitSizing.Value.ToString()); }
 

@@ -54,10 +54,10 @@ public class ReportingTests : IClassFixture<ReportServerFixture>
         await server.CreateReportItemAsync(dataSource);
     }
 
-    private async Task<(StatusResult status, string log)> RunStepAsync(string path, string target, params (string name, byte[] data)[] files)
+    private async Task<(StatusResult status, string log)> RunStepAsync(string path, string target, string sharedFolder, params (string name, byte[] data)[] files)
     {
         var process = new Process();
-        process.Steps.Add(new ReportStep { Title = "Reports", Server = _server.Url, Path = path, TargetFolderPath = target, SharedDataSourceFolder = "/Shared" });
+        process.Steps.Add(new ReportStep { Title = "Reports", Server = _server.Url, Path = path, TargetFolderPath = target, SharedDataSourceFolder = sharedFolder });
         using var package = await Packages.CreateAsync(process);
         foreach (var (name, data) in files)
         {
@@ -88,12 +88,13 @@ public class ReportingTests : IClassFixture<ReportServerFixture>
             }
         }
 
-        var uploaded = await RunStepAsync("reports", "/Sales", ReportFiles("reports"));
-        var zipped = await RunStepAsync("reports.zip", "/Zipped", ("reports.zip", zip.ToArray()));
-        var empty = await RunStepAsync(Directory.CreateTempSubdirectory().FullName, "/Empty");
-        var missing = await RunStepAsync("no/such/folder", "/Missing");
+        var uploaded = await RunStepAsync("reports", "/Sales", "/Shared", ReportFiles("reports"));
+        var zipped = await RunStepAsync("reports.zip", "/Zipped", "/Shared", ("reports.zip", zip.ToArray()));
+        var empty = await RunStepAsync(Directory.CreateTempSubdirectory().FullName, "/Empty", "/Shared");
+        var missing = await RunStepAsync("no/such/folder", "/Missing", "/Shared");
+        var unshared = await RunStepAsync("reports", "/Unshared", "", ReportFiles("reports"));
 
-        Assert.Equal((StatusResult.Success, StatusResult.Success, StatusResult.Success, StatusResult.Error), (uploaded.status, zipped.status, empty.status, missing.status));
+        Assert.Equal((StatusResult.Success, StatusResult.Success, StatusResult.Success, StatusResult.Error, StatusResult.Success), (uploaded.status, zipped.status, empty.status, missing.status, unshared.status));
         var report = await server.LoadItemAsync<Report>("/Sales/Summary", includeDataSourceReferences: true);
         Assert.Equal(new[] { "/Sales/Main", "/Sales/Warehouse", "/Shared/Central" }, report.DataSourceReferences.Select(d => d.SharedDataSourceName));
         var dataSet = await server.LoadItemAsync<DataSet>("/Sales/Orders");
@@ -115,6 +116,7 @@ public class ReportingTests : IClassFixture<ReportServerFixture>
         var report = folder.Children.OfType<Report>().Single();
         var parameters = await server.LoadReportParametersAsync("/Library/Summary");
         var loaded = await server.LoadItemAsync<Report>("/Library/Summary", includeDataSourceReferences: true);
+        server.StandardParameterValues["Region"] = new[] { "South" };
         var rendered = System.Text.Encoding.UTF8.GetString(await server.RenderReportAsync("/Library/Summary", new Dictionary<string, ICollection<string>> { ["Region"] = new[] { "North" }, ["Unknown"] = new[] { "x" } }, RenderFormat.Csv));
         using var export = new MemoryStream();
         await new Exporter(server, "/Library").ExportAsync(export);
@@ -127,5 +129,50 @@ public class ReportingTests : IClassFixture<ReportServerFixture>
         Assert.Equal("/Library/Main", loaded.DataSourceReferences.First().SharedDataSourceName);
         Assert.Equal("/Library/Summary\nCSV\nRegion=North\n", rendered);
         Assert.Equal(new[] { "Main.rds", "Orders.rsd", "Summary.rdl" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n));
+    }
+
+    private sealed class ProgressEvents : List<ProgressEvent>, IProgress<ProgressEvent>
+    {
+        public void Report(ProgressEvent value) => Add(value);
+    }
+
+    [Fact]
+    public async Task ImportBelowTheRootCountsItsParentFolders()
+    {
+        using var server = ReportServer.Create(_server.Url);
+        var events = new ProgressEvents();
+
+        await new Importer(server, "/Nested/Library").ImportDirectoryAsync(DataFolder, events);
+
+        Assert.Equal(100, events.Max(e => e.CurrentProgress));
+        Assert.NotNull(await server.LoadItemAsync<Report>("/Nested/Library/Summary"));
+    }
+
+    [Fact]
+    public async Task ItemModelsKeepTheirPathsDefinitionsAndFlags()
+    {
+        var root = new Folder();
+        root.SetPath("/Reports");
+        var sales = root.GetFolder("Sales", true);
+        var report = new Report();
+        ((ReportItemBase)report).Definition = File.ReadAllBytes(Path.Combine(DataFolder, "Summary.rdl"));
+        var dataSource = new DataSource();
+        dataSource.Definition.UseOriginalConnectString = false;
+        dataSource.Definition.OriginalConnectStringExpressionBased = true;
+        var large = new DataSource();
+        ((ReportItemBase)large).Definition = System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(Path.Combine(DataFolder, "Main.rds"))).Replace("<Extension>", new string(' ', ReportItemBase.LargeDefinitionSize) + "<Extension>"));
+        var buffer = new byte[700];
+
+        ((ReportItemBase)report).Definition = "<Report xmlns=\"http://schemas.microsoft.com/sqlserver/reporting/2016/01/reportdefinition\" />"u8.ToArray();
+        dataSource.IsConnectionStringExpressionBased = true;
+        large.UpdateDefinition();
+        var read = await new MemoryStream(new byte[600]).ReadAllBytesAsync(buffer, 100, 500);
+
+        Assert.Same(sales, root.GetFolder("./Sales"));
+        Assert.Throws<InvalidOperationException>(() => root.GetFolder("/ReportsOld/Sales"));
+        Assert.Empty(report.DataSourceReferences);
+        Assert.True(dataSource.IsConnectionStringExpressionBased);
+        Assert.False(large.IsDefinitionLarge);
+        Assert.Equal(500, read);
     }
 }
