@@ -103,6 +103,9 @@ public class ServiceTests
         var unknown = await Assert.ThrowsAsync<HttpApiException>(() => ValidateAsync(new() { ["Greeting"] = "Hi", ["Company"] = "DEMO", ["Other"] = "x" }));
         var disallowed = await Assert.ThrowsAsync<HttpApiException>(() => ValidateAsync(new() { ["Greeting"] = "Hi", ["Company"] = "ACME" }));
 
+        var numbered = await _client.UploadAsync(await PackageAsync(process => process.Parameters.Add(new Parameter { Name = "Year", Type = ParameterType.Code, Values = ExpressionValue<DataTable>.FromExpression(ExpressionType.SqlScript, "years.sql") }), ("years.sql", "SELECT 2024;")));
+        await _client.ValidateAsync(numbered, new Dictionary<string, object> { ["Year"] = "2024" }, Credentials());
+
         Assert.Contains("have not been supplied: Company", missing.Message);
         Assert.Contains("Other is not valid", unknown.Message);
         Assert.Contains("invalid value (ACME)", disallowed.Message);

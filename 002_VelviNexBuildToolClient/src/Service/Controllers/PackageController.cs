@@ -130,7 +130,7 @@ namespace VelviNex.BuildTool.Client.Service.Controllers
                     if (parameter.Values.IsExpression)
                     {
                         var allowedValues = await context.ResolveValueAsync<System.Data.DataTable>("Allowed Values", parameter.Values, null, false, cancellationToken).ConfigureAwait(false);
-                        if (!(allowedValues?.Rows.Cast<System.Data.DataRow>().Any(r => object.Equals(r[0], parameterValue.Value))).GetValueOrDefault())
+                        if (!(allowedValues?.Rows.Cast<System.Data.DataRow>().Any(r => object.Equals(Conversion.ToString(r[0]), parameterValue.Value))).GetValueOrDefault())
                         {
                             throw new InvalidOperationException($"The parameter {parameterValue.Key} has an invalid value ({parameterValue.Value}).");
                         }
@@ -232,7 +232,7 @@ namespace VelviNex.BuildTool.Client.Service.Controllers
                 if(parameter.Values.IsExpression)
                 {
                     var allowedValues = await context.ResolveValueAsync<System.Data.DataTable>(parameterName, parameter.Values, null, false, cancellationToken).ConfigureAwait(false);
-                    foreach(System.Data.DataRow r in allowedValues.Rows)
+                    foreach(System.Data.DataRow r in allowedValues?.Rows.Cast<System.Data.DataRow>() ?? Enumerable.Empty<System.Data.DataRow>())
                     {
                         parameters.Add(new ParameterValueOption
                         {
