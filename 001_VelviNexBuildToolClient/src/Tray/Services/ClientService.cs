@@ -35,7 +35,7 @@ namespace VelviNex.BuildTool.Client.Tray.Services
         {
             // Headers-only completion lets the body stream straight into the MemoryStream. The
             // whole package is still held in memory before returning.
-            var response = await HttpClient.GetAsync($"{PackageRoute}/{packageId}", HttpCompletionOption.ResponseHeadersRead, cancellationToken).ConfigureAwait(false);
+            using var response = await HttpClient.GetAsync($"{PackageRoute}/{packageId}", HttpCompletionOption.ResponseHeadersRead, cancellationToken).ConfigureAwait(false);
             await CheckErrorResponseAsync(response, cancellationToken).ConfigureAwait(false);
 
             using (var responseStream = await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false))

@@ -57,7 +57,7 @@ namespace VelviNex.BuildTool.Client.Tray.Services.SignalR
 
         private async Task MaintainConnectionAsync(CancellationToken cancellationToken)
         {
-            var connectionCts = new CancellationTokenSource();
+            var connectionCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 
             // The closure reads the connectionCts variable itself, so it always cancels the source
             // of the current connection.
@@ -87,16 +87,15 @@ namespace VelviNex.BuildTool.Client.Tray.Services.SignalR
                         connectionAttempts = 0;
                         OnConnected();
 
-                        // Waits until the connection drops or the service stops; neither delay
-                        // ends on its own.
-                        await Task.WhenAny(
-                            Task.Delay(Timeout.Infinite, connectionCts.Token),
-                            Task.Delay(Timeout.Infinite, cancellationToken))
-                            .ConfigureAwait(false);
+                        // Waits until the connection drops or the service stops, since the source is
+                        // linked to the stopping token; the delay does not end on its own.
+                        await Task.WhenAny(Task.Delay(Timeout.Infinite, connectionCts.Token)).ConfigureAwait(false);
 
                         // The previous source is already cancelled. Without a fresh one, the next
-                        // wait would return at once.
-                        connectionCts = new CancellationTokenSource();
+                        // wait would return at once; disposing it ends its link to the stopping token.
+                        var previousCts = connectionCts;
+                        connectionCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+                        previousCts.Dispose();
                     }
                     catch (Exception ex)
                     {
