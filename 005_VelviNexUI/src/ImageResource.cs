@@ -89,15 +89,14 @@ namespace VelviNex.UI
 				}
 				else if ((FontFamily != null) && !string.IsNullOrEmpty(Text))
 				{
-					// The glyph outline is drawn with no brush, so it needs a fill applied
-					// elsewhere to be visible.
+					// The glyph outline is filled in black by the geometry conversion below.
 					Image = CreateImageSource(GetTextGeometry(Text!, FontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal));
 				}
 				else if (ResourceKey != null)
 				{
-					// TryFindResource returns null when the key is missing, and the converter then
-					// throws on null.
-					Image = CreateImageSource(System.Windows.Application.Current.TryFindResource(ResourceKey));
+					// TryFindResource returns null when the key is missing, which is reported by name.
+					Image = CreateImageSource(System.Windows.Application.Current.TryFindResource(ResourceKey)
+						?? throw new InvalidOperationException($"The shared resource '{ResourceKey}' was not found."));
 				}
 				else
 				{
@@ -142,7 +141,8 @@ namespace VelviNex.UI
 			{
 				return new DrawingImage(new GeometryDrawing
 				{
-					Geometry = geometry
+					Geometry = geometry,
+					Brush = Brushes.Black
 				});
 			}
 

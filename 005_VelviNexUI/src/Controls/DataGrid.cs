@@ -700,7 +700,7 @@ namespace VelviNex.UI.Controls
 			return (int)dependencyObject.GetValue(DynamicColumnsInsertIndexProperty);
 		}
 
-		public static void SetDynamicColumnsInsertIndex(DependencyObject dependencyObject, string value)
+		public static void SetDynamicColumnsInsertIndex(DependencyObject dependencyObject, int value)
 		{
 			if (dependencyObject == null)
 			{
@@ -850,8 +850,9 @@ namespace VelviNex.UI.Controls
 				{
 					// This is queued at Input priority after any CurrentCell update that
 					// FocusSelectedItem queued at the same priority. Both run in order, so the
-					// scroll follows the focus move. The index is read when the operation runs.
-					grid.Dispatcher.BeginInvoke(new Action(() => grid.ScrollIntoView(grid.Items[grid.SelectedIndex])),
+					// scroll follows the focus move. The index is read and checked when the operation
+					// runs, since the selection or the items may have changed by then.
+					grid.Dispatcher.BeginInvoke(new Action(() => { var index = grid.SelectedIndex; if (index >= 0 && index < grid.Items.Count) grid.ScrollIntoView(grid.Items[index]); }),
 					  System.Windows.Threading.DispatcherPriority.Input);
 				}
 

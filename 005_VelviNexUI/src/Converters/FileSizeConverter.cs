@@ -4,7 +4,7 @@ using System.Windows.Data;
 
 namespace VelviNex.UI.Converters
 {
-    [ValueConversion(typeof(int), typeof(string))]
+    [ValueConversion(typeof(long), typeof(string))]
     public class FileSizeConverter : IValueConverter
     {
         public const long KB = 1024;
@@ -46,33 +46,33 @@ namespace VelviNex.UI.Converters
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (value == null)
-                return 0;
+                return 0L;
 
             // Get the size and unit from the formatted string.
             var parts = value.ToString().Split(' ');
 
             if (parts.Length != 2)
-                return 0;
+                return 0L;
 
             // The number is parsed with the current culture, not the culture passed to this
             // method.
             if (!decimal.TryParse(parts[0], out decimal size))
-                return 0;
+                return 0L;
 
             // Convert the size in the specified unit to bytes.
             if (string.Equals(parts[1], "B", StringComparison.Ordinal))
-                return (int)size;
+                return (long)size;
 
             if (string.Equals(parts[1], "KB", StringComparison.Ordinal))
-                return (int)(size * KB);
+                return (long)(size * KB);
 
             if (string.Equals(parts[1], "MB", StringComparison.Ordinal))
-                return (int)(size * MB);
+                return (long)(size * MB);
 
             if (string.Equals(parts[1], "GB", StringComparison.Ordinal))
-                return (int)(size * GB);
+                return (long)(size * GB);
 
-            return 0;
+            return 0L;
         }
     }
 }

@@ -232,7 +232,7 @@ public static class DragDrop
 
     /// <summary>
     /// Registered as a nullable bool with no default, so its value starts as null. GetIsDropEnabled
-    /// casts this to a non-nullable bool.
+    /// reads null as false.
     /// </summary>
     public static readonly DependencyProperty IsDropEnabledProperty =
         DependencyProperty.RegisterAttached("IsDropEnabled", typeof(bool?), typeof(DragDrop),
@@ -242,7 +242,7 @@ public static class DragDrop
     {
         if (dependencyObject == null)
             throw new ArgumentNullException(nameof(dependencyObject));
-        return (bool) dependencyObject.GetValue(DragDrop.IsDropEnabledProperty);
+        return (bool?) dependencyObject.GetValue(DragDrop.IsDropEnabledProperty) ?? false;
     }
 
     public static void SetIsDropEnabled(DependencyObject dependencyObject, bool value)

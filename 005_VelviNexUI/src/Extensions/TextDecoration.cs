@@ -44,8 +44,8 @@ public static class TextDecoration
 
         if (dependencyObject is System.Windows.Controls.TextBox textBox)
         {
-            // The collection is edited in place rather than replaced, which keeps decorations that
-            // other flags or styles have already added.
+            // The collection is edited rather than replaced, which keeps decorations that other
+            // flags or styles have already added.
             textDecorationCollection = textBox.TextDecorations;
         }
         else if (dependencyObject is TextBlock textBlock)
@@ -57,6 +57,14 @@ public static class TextDecoration
             // Setting a flag on an element that is neither a TextBox nor a TextBlock has no
             // effect.
             return;
+        }
+
+        // Decorations set by markup or a style are frozen, so a copy of them is edited and set on
+        // the element instead.
+        if (textDecorationCollection.IsFrozen)
+        {
+            textDecorationCollection = textDecorationCollection.Clone();
+            dependencyObject.SetValue(dependencyObject is TextBlock ? TextBlock.TextDecorationsProperty : System.Windows.Controls.TextBox.TextDecorationsProperty, textDecorationCollection);
         }
 
         if (enable)

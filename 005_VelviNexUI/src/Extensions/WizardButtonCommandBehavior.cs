@@ -244,17 +244,15 @@ namespace VelviNex.UI.Extensions
 
             Wizard = wizard;
 
-            // RequerySuggested is a static event, so it is joined only while the wizard is loaded
-            // and left again on Unloaded.
+            // RequerySuggested is a static event, so it is joined only while the wizard is loaded:
+            // now if it already is, and again on each Loaded after an Unloaded.
             if (Wizard.IsLoaded)
                 CommandManager.RequerySuggested += OnRequerySuggested;
-            else
-                WeakEventManager<Xceed.Wpf.Toolkit.Wizard, RoutedEventArgs>.AddHandler(wizard, "Loaded", OnLoaded);
+            WeakEventManager<Xceed.Wpf.Toolkit.Wizard, RoutedEventArgs>.AddHandler(wizard, "Loaded", OnLoaded);
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            WeakEventManager<Xceed.Wpf.Toolkit.Wizard, RoutedEventArgs>.AddHandler(Wizard, "Loaded", OnLoaded);
             CommandManager.RequerySuggested += OnRequerySuggested;
         }
 

@@ -156,7 +156,7 @@ namespace VelviNex.UI.Services
         /// </summary>
         /// <param name="dataContext">The data context of the view.</param>
         private static IEnumerable<Window> FindViews(object? dataContext) =>
-            Application.Current.Windows.OfType<Window>()
-                .Where(w => Equals(w.DataContext, dataContext));
+            Application.Current?.Windows.OfType<Window>()
+                .Where(w => Equals(w.DataContext, dataContext)) ?? Enumerable.Empty<Window>();
     }
 }
