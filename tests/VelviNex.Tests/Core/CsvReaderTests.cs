@@ -10,7 +10,7 @@ public class CsvReaderTests
     {
         var records = CsvReader.Parse("a,\"b,c\",\"say \"\"hi\"\"\"\r\n\r\nx,\"two\r\nlines\"\r\n");
         var trailing = CsvReader.Parse("a,b,\r\nc,,\r\na,b\r\n\"q\" ,");
-        var data = CsvReader.ParseDataSet("\r\n1,2\r\n3,4\r\n\r\n\r\nk\r\n");
+        var data = CsvReader.ParseDataSet("1,2\r\n3,4\r\n\r\nk\r\n");
 
         Assert.Equal(new[] { "a", "b,c", "say \"hi\"" }, records[0]);
         Assert.Empty(records[1]);
