@@ -160,7 +160,7 @@ public class ReportingTests : IClassFixture<ReportServerFixture>
         dataSource.Definition.UseOriginalConnectString = false;
         dataSource.Definition.OriginalConnectStringExpressionBased = true;
         var large = new DataSource();
-        ((ReportItemBase)large).Definition = System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(Path.Combine(DataFolder, "Main.rds"))).Replace("<Extension>", new string(' ', ReportItemBase.LargeDefinitionSize) + "<Extension>"));
+        ((ReportItemBase)large).Definition = System.Text.Encoding.UTF8.GetBytes(File.ReadAllText(Path.Combine(DataFolder, "Main.rds")).Replace("<Extension>", new string(' ', ReportItemBase.LargeDefinitionSize) + "<Extension>"));
         var buffer = new byte[700];
 
         ((ReportItemBase)report).Definition = "<Report xmlns=\"http://schemas.microsoft.com/sqlserver/reporting/2016/01/reportdefinition\" />"u8.ToArray();
