@@ -8,7 +8,7 @@ namespace VelviNex.BuildTool.Core.Models
     /// <summary>
     /// Serves as a base class for object model that supports JSON serialization/deserialization.
     /// </summary>
-    [DataContract(Namespace = "http://www.velvinex.com/buildtools")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
     public abstract class BaseObject : IExtensibleDataObject
     {
         /// <summary>

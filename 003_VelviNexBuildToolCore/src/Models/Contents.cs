@@ -12,7 +12,7 @@ namespace VelviNex.BuildTool.Core.Models
     /// Represents the collection of files that are to be included in
     /// a build output package.
     /// </summary>
-    [DataContract(Namespace = "http://www.velvinex.com/buildtools")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
     public class Contents : BaseObject, IDisposable
     {
         /// <summary>

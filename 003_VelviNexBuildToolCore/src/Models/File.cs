@@ -9,7 +9,7 @@ namespace VelviNex.BuildTool.Core.Models
     /// <summary>
     /// Represents a file, used as an output in the packaging process.
     /// </summary>
-    [DataContract(Namespace = "http://www.velvinex.com/buildtools")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
     public class File : BaseObject, IDisposable
     {
         /// <summary>

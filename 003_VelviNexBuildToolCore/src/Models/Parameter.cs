@@ -6,7 +6,7 @@ namespace VelviNex.BuildTool.Core.Models
     /// <summary>
     /// Represents a user prompt for information.
     /// </summary>
-    [DataContract(Namespace = "http://www.velvinex.com/buildtools")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
     public class Parameter : BaseObject
     {
         /// <summary>

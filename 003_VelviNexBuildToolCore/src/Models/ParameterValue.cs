@@ -6,7 +6,7 @@ namespace VelviNex.BuildTool.Core.Models
     /// Represents a key-value pair of parameter data, used
     /// when invoking a build process as a command-line exe.
     /// </summary>
-    [DataContract(Namespace = "http://www.velvinex.com/buildtools")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
     public class ParameterValue : BaseObject
     {
         /// <summary>

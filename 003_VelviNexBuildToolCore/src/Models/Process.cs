@@ -7,7 +7,7 @@ namespace VelviNex.BuildTool.Core.Models
     /// <summary>
     /// Represents a build process.
     /// </summary>
-    [DataContract(Namespace = "http://www.velvinex.com/buildtools")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
     public class Process : BaseObject
     {
         /// <summary>

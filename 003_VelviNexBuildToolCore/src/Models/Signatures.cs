@@ -5,7 +5,7 @@ namespace VelviNex.BuildTool.Core.Models
     /// <summary>
     /// Holds the signatures of a package's contents and process, saved with the package.
     /// </summary>
-    [DataContract(Namespace = "http://www.velvinex.com/buildtools")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
     public class Signatures : BaseObject
     {
         /// <summary>

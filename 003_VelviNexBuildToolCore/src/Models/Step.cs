@@ -16,7 +16,7 @@ namespace VelviNex.BuildTool.Core.Models
     /// <summary>
     /// Represents a build step.
     /// </summary>
-    [DataContract(Namespace = "http://www.velvinex.com/buildtools")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
     [KnownType(nameof(GetDerivedTypes))]
     public abstract class Step : BaseObject
     {

@@ -7,7 +7,7 @@ namespace VelviNex.BuildTool.Core.Models
     /// DataContractSerializer reads elements in Order sequence, so renumbering breaks reading
     /// stored XML.
     /// </summary>
-    [DataContract(Namespace = "http://www.velvinex.com/buildtools")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
     public class StepResult : BaseObject
     {
         [DataMember(Order = 1)]

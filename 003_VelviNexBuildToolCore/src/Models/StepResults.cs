@@ -7,7 +7,7 @@ namespace VelviNex.BuildTool.Core.Models
     /// <summary>
     /// The results of one run of a process: its status and the result of each step that ran.
     /// </summary>
-    [DataContract(Namespace = "http://www.velvinex.com/buildtools")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
     public class StepResults : BaseObject
     {
         [DataMember(Order = 1)]

@@ -5,7 +5,7 @@ namespace VelviNex.BuildTool.Core.Models
     /// <summary>
     /// Represents the author of a process; its data is kept through a load and save.
     /// </summary>
-    [DataContract(Namespace = "http://www.velvinex.com/buildtools")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
     public class UserEnvironment : BaseObject
     {
     }

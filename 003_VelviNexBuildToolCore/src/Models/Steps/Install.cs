@@ -104,7 +104,7 @@ public class Install : Step
         CancellationToken cancellationToken = default)
     {
         // The switch selects /x for uninstall; every other mode uses /i.
-        var claracterToInstall = installationMode switch
+        var actionSwitch = installationMode switch
         {
             InstallationMode.Uninstall => 'x',
             _ => 'i'
@@ -113,7 +113,7 @@ public class Install : Step
         // /qn runs without UI and /norestart suppresses automatic reboots, so a reboot-required
         // result returns 3010 instead of restarting the machine.
         var msiArguments = new StringBuilder("/qn", 512);
-        msiArguments.Append(" /").Append(claracterToInstall).Append(" \"").Append(msiPath).Append('\"');
+        msiArguments.Append(" /").Append(actionSwitch).Append(" \"").Append(msiPath).Append('\"');
         msiArguments.Append(" /norestart");
         msiArguments.Append(" /log \"").Append(logPath).Append('\"');
 

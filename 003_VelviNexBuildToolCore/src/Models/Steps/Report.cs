@@ -11,7 +11,7 @@ using VelviNex.ReportingServices.Models;
 
 namespace VelviNex.BuildTool.Core.Models.Steps
 {
-    [DataContract(Namespace = "http://www.velvinex.com/buildtools")]
+    [DataContract(Namespace = XmlSerializationExtensions.BuildToolsNamespace)]
     [StepInfo("Report", "Upload Report Item", "Deploy an item to SQL Server Reporting Services.")]
 
     public class Report : Step
