@@ -68,7 +68,7 @@ namespace VelviNex.BuildTool.Core
                 return false;
             }
 
-            bool softDelete = archive.Entries.Where(entry => entry.FullName != schemaVersionPath &&
+            bool hasUnlistedEntries = archive.Entries.Where(entry => entry.FullName != schemaVersionPath &&
                 entry.FullName != contentsPath && entry.FullName != processPath &&
                 entry.FullName != signaturesPath).Select(entry => new
                 {
@@ -77,7 +77,7 @@ namespace VelviNex.BuildTool.Core
                 })
                 .Where(b => b.file == null).Select(b => b.entry).Any();
 
-            if (softDelete)
+            if (hasUnlistedEntries)
             {
                 return false;
             }

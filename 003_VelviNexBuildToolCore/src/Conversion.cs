@@ -184,19 +184,19 @@ public static class Conversion
 
         // int16
         if (obj is short int16Val)
-            return (int)int16Val;
+            return int16Val;
 
         // uint16
         if (obj is ushort uint16Val)
-            return (int)uint16Val;
+            return uint16Val;
 
         // byte
         if (obj is byte byteVal)
-            return (int)byteVal;
+            return byteVal;
 
         // sbyte
         if (obj is sbyte sbyteVal)
-            return (int)sbyteVal;
+            return sbyteVal;
 
         // decimal
         if (obj is decimal decimalVal)

@@ -15,7 +15,7 @@ public static class Crc32
     /// <summary>
     /// Lazy builds the table once, on first use, and is thread-safe by default.
     /// </summary>
-    static Lazy<uint[]> CrcTable { get; } = new Lazy<uint[]>((() => {
+    static Lazy<uint[]> CrcTable { get; } = new Lazy<uint[]>(() => {
         var table = new uint[256];
 
         for (uint i = 0; i < table.Length; ++i)
@@ -27,7 +27,7 @@ public static class Crc32
                 // Each of the 8 steps shifts one bit out and applies the polynomial when that bit
                 // is 1.
                 if ((crc & 1) == 1)
-                    crc = (Polynomial ^ (crc >> 1));
+                    crc = Polynomial ^ (crc >> 1);
                 else
                     crc >>= 1;
             }
@@ -36,7 +36,7 @@ public static class Crc32
         }
 
         return table;
-    }));
+    });
 
     /******************************************/
 

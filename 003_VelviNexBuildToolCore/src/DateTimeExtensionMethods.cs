@@ -19,13 +19,13 @@ public static class DateTimeExtensionMethods
         // Date only gives 'yyyy-MM-dd'; date and time gives an ISO 8601 value with milliseconds,
         // e.g. '2020-01-02T03:04:05.678'.
         if (includeDate)
-            return value.ToString(includeTime ? "yyyy-MM-ddTHH:mm:ss.fff" : "yyyy-MM-dd", CultureInfo.InvariantCulture).QuoteSqlValue(false);
+            return value.ToString(includeTime ? Conversion.SqlDateTimeFormat : Conversion.SqlDateFormat, CultureInfo.InvariantCulture).QuoteSqlValue(false);
 
         // A time-only literal needs includeTime, so asking for neither part is rejected.
         if (!includeTime)
             throw new ArgumentException("includeDate and includeTime cannot both be false", nameof(includeDate));
 
-        return value.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture).QuoteSqlValue(false);
+        return value.ToString(Conversion.SqlTimeFormat, CultureInfo.InvariantCulture).QuoteSqlValue(false);
     }
 
     /// <summary>
@@ -38,12 +38,12 @@ public static class DateTimeExtensionMethods
             return "NULL";
 
         if (includeDate)
-            return value.ToString(includeTime ? "yyyy-MM-ddTHH:mm:ss.fff" : "yyyy-MM-dd", CultureInfo.InvariantCulture).QuoteSqlValue(false);
+            return value.ToString(includeTime ? Conversion.SqlDateTimeFormat : Conversion.SqlDateFormat, CultureInfo.InvariantCulture).QuoteSqlValue(false);
 
         if (!includeTime)
             throw new ArgumentException("includeDate and includeTime cannot both be false", nameof(includeDate));
 
-        return value.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture).QuoteSqlValue(false);
+        return value.ToString(Conversion.SqlTimeFormat, CultureInfo.InvariantCulture).QuoteSqlValue(false);
     }
 
     public static string QuoteSqlValue(this TimeSpan value, bool treatMinValueAsNull = false)
@@ -52,6 +52,6 @@ public static class DateTimeExtensionMethods
             return "NULL";
         
         // hh is the hours part alone, so days are dropped, e.g. 1.02:03:04 becomes '02:03:04.000'.
-        return value.ToString(@"hh\:mm\:ss\.fff", CultureInfo.InvariantCulture).QuoteSqlValue(false);
+        return value.ToString(Conversion.SqlTimeSpanFormat, CultureInfo.InvariantCulture).QuoteSqlValue(false);
     }
 }

@@ -76,9 +76,9 @@ namespace VelviNex.BuildTool.Core
 		{
 			// The step type needs a public parameterless constructor. A DisplayName of "Import"
 			// gives the title "Import: New Step".
-			Step val = (Step)this.StepType.GetConstructor(Type.EmptyTypes).Invoke(null);
-			val.Title = this.DisplayName + ": New Step";
-			return val;
+			Step step = (Step)this.StepType.GetConstructor(Type.EmptyTypes).Invoke(null);
+			step.Title = this.DisplayName + ": New Step";
+			return step;
 		}
 
 		/// <summary>
@@ -107,7 +107,7 @@ namespace VelviNex.BuildTool.Core
 
 			string name = attribute?.Name ?? stepType.Name;
 
-			StepDescriptor descriptor = new StepDescriptor(
+			return new StepDescriptor(
 				stepType, name,
 				attribute?.DisplayName ?? stepType.Name,
 				attribute?.Description ?? "No description",
@@ -116,8 +116,6 @@ namespace VelviNex.BuildTool.Core
 				StepPropertyDescriptor.Enumerate(stepType).ToList(),
 				dependencies != null ? (from d in dependencies select d.DependencyName).ToList() : null
 			);
-
-			return descriptor;
 		}
 
 		/// <summary>

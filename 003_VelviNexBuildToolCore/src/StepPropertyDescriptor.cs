@@ -114,17 +114,17 @@ namespace VelviNex.BuildTool.Core
 			// because TEnum is only known at run time.
 			if (this.EnumType != null)
 			{
-				Type emctn = typeof(ExpressionValue<>).MakeGenericType(this.EnumType);
-				if (emctn.IsInstanceOfType(value))
+				Type expressionValueType = typeof(ExpressionValue<>).MakeGenericType(this.EnumType);
+				if (expressionValueType.IsInstanceOfType(value))
 				{
 					// A fixed value becomes its integer, and an expression keeps its text.
-					if ((Boolean)emctn.GetProperty("IsValue").GetValue(value))
+					if ((Boolean)expressionValueType.GetProperty("IsValue").GetValue(value))
 					{
-						value = ExpressionValue<Int32>.FromValue((Int32)emctn.GetProperty("Value").GetValue(value));
+						value = ExpressionValue<Int32>.FromValue((Int32)expressionValueType.GetProperty("Value").GetValue(value));
 					}
-					else if ((Boolean)emctn.GetProperty("IsExpression").GetValue(value))
+					else if ((Boolean)expressionValueType.GetProperty("IsExpression").GetValue(value))
 					{
-						value = ExpressionValue<Int32>.FromExpression((String)emctn.GetProperty("Expression").GetValue(value));
+						value = ExpressionValue<Int32>.FromExpression((String)expressionValueType.GetProperty("Expression").GetValue(value));
 					}
 					else
 					{
@@ -154,24 +154,24 @@ namespace VelviNex.BuildTool.Core
 
 			// This reverses the mapping in GetValue: integers and ExpressionValue<Int32> are
 			// turned back into the member's enum type before being stored.
-			if ((this.EnumType != null))
+			if (this.EnumType != null)
 			{
 				if (value is ExpressionValue<Int32> expVal)
 				{
-					Type emctn = typeof(ExpressionValue<>).MakeGenericType(this.EnumType);
+					Type expressionValueType = typeof(ExpressionValue<>).MakeGenericType(this.EnumType);
 					if (expVal.IsValue)
 					{
-						value = emctn.GetMethod("FromValue", new[] { this.EnumType })
+						value = expressionValueType.GetMethod("FromValue", new[] { this.EnumType })
 							.Invoke(null, new Object[] { expVal.Value });
 					}
 					else if (expVal.IsExpression)
 					{
-						value = emctn.GetMethod("FromExpression", new[] { typeof(String) })
+						value = expressionValueType.GetMethod("FromExpression", new[] { typeof(String) })
 							.Invoke(null, new Object[] { expVal.Expression });
 					}
 					else
 					{
-						value = Activator.CreateInstance(emctn);
+						value = Activator.CreateInstance(expressionValueType);
 					}
 				}
 				else if (value is Int32)
@@ -200,8 +200,7 @@ namespace VelviNex.BuildTool.Core
 						// FromMember accepts get-only properties only when they are collections.
 						// Their existing IList is cleared and refilled with the new items, and a
 						// null value leaves it empty.
-						System.Type itemType;
-						if (propertyInfo.PropertyType.IsCollectionType(out itemType))
+						if (propertyInfo.PropertyType.IsCollectionType(out _))
 						{
 							if (oldValue is IList oldList)
 							{
@@ -256,12 +255,10 @@ namespace VelviNex.BuildTool.Core
 			// DataMember.Order defaults to -1, so members without an explicit order come first,
 			// and OrderBy is stable, so ties keep reflection order. FromMember runs lazily and
 			// throws during enumeration for an invalid member.
-			var query2 = from b in query
-						 where b.dataMemberAttribute != null
-						 orderby b.dataMemberAttribute.Order
-						 select FromMember(b.m);
-
-			return query2;
+			return from b in query
+				   where b.dataMemberAttribute != null
+				   orderby b.dataMemberAttribute.Order
+				   select FromMember(b.m);
 		}
 
 		/// <summary>
@@ -335,7 +332,7 @@ namespace VelviNex.BuildTool.Core
 			// An explicit ReadOnly attribute wins; otherwise outputs are read-only. A property is
 			// hidden only when DesignTimeVisible(false) is present. Category defaults to "Output"
 			// for outputs and "Input" otherwise. Order is 0 without a DataMember attribute.
-			StepPropertyDescriptor propertyDescriptor = new StepPropertyDescriptor(memberInfo, valueType, enumType, displayNameAttribute?.DisplayName ?? memberInfo.Name,
+			return new StepPropertyDescriptor(memberInfo, valueType, enumType, displayNameAttribute?.DisplayName ?? memberInfo.Name,
 				descriptionAttribute?.Description ?? "No description",
 				dataMemberAttribute?.Order ?? 0,
 				readOnlyAttribute?.IsReadOnly ?? outputAttribute?.IsOutput ?? false,
@@ -343,9 +340,6 @@ namespace VelviNex.BuildTool.Core
 				outputAttribute?.IsOutput ?? false,
 				passwordAttribute?.Password ?? false,
 				categoryAttribute?.Category ?? (outputAttribute?.IsOutput == true? "Output": "Input"));
-
-
-			return propertyDescriptor;
 		}
 	}
 }

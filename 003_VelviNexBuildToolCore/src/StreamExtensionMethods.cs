@@ -21,7 +21,7 @@ namespace VelviNex.BuildTool.Core
 					{
 						for (Int32 i = 0; i < count; i++)
 						{
-							if (!Conversion.IsPrintable((Char)buffer.GetValue(i)))
+							if (!Conversion.IsPrintable(buffer[i]))
 							{
 								return true;
 							}

@@ -113,18 +113,18 @@ namespace VelviNex.BuildTool.Core
 			int? length = null;
 			byte? precision = null;
 			byte? scale = null;
-			int openParenthreses = typeSyntax.IndexOf('(');
+			int openParenthesis = typeSyntax.IndexOf('(');
             // A parenthesis at index 0 is not read as parameters. Everything from "(" on is cut
             // from the type name. "nvarchar(50)" yields length 50, "decimal(18,2)" yields
             // precision 18 and scale 2, and three or more values are dropped.
-            if (openParenthreses > 0)
+            if (openParenthesis > 0)
             {
-                int closeParenthreses = typeSyntax.IndexOf(')', openParenthreses);
-                if (closeParenthreses > openParenthreses)
+                int closeParenthesis = typeSyntax.IndexOf(')', openParenthesis);
+                if (closeParenthesis > openParenthesis)
                 {
-                    var lp = typeSyntax.Substring(openParenthreses + 1, closeParenthreses - openParenthreses - 1)
+                    var lp = typeSyntax.Substring(openParenthesis + 1, closeParenthesis - openParenthesis - 1)
                         .Split(',');
-                    typeSyntax = typeSyntax.Remove(openParenthreses);
+                    typeSyntax = typeSyntax.Remove(openParenthesis);
                     if (lp.Length == 1)
                     {
                         length = Conversion.ToInt32(lp[0]);
