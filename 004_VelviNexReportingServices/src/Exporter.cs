@@ -90,8 +90,8 @@ namespace VelviNex.ReportingServices
 
 							// Percentage of items written so far; with 7 of 20 items done this
 							// gives 35, and the overall value becomes 67 + 35 * 33 / 100 = 78.
-							var progress2 = (processed * 100) / itemCount;
-							progress?.Report(new ProgressEvent { CurrentProgress = progress2, OverallProgress = 67 + ((progress2 * 33) / 100), Message = item.Path });
+							var percentage = processed * 100 / itemCount;
+							progress?.Report(new ProgressEvent { CurrentProgress = percentage, OverallProgress = 67 + percentage * 33 / 100, Message = item.Path });
 						}
 					}
 

@@ -31,14 +31,14 @@ namespace VelviNex.ReportingServices
 
             var processed = 0;
             progress?.Report(new ProgressEvent { CurrentProgress = 0, OverallProgress = 0, Message = $"Reading {sourceType}." });
-            foreach (var p in sourceItems)
+            foreach (var sourceItem in sourceItems)
             {
                 // Integer division: with 3 items the steps are 33, 66, 100, so the last item
                 // always reports 100. An empty collection never enters the loop, so no division by
                 // zero occurs.
                 var percentage = ++processed * 100 / sourceItems.Count;
 
-                var itemPath = getItemPath(p);
+                var itemPath = getItemPath(sourceItem);
                 var itemDirectory = Path.GetDirectoryName(itemPath);
 
                 var item = FileSystem.CreateReportItem(itemPath);
@@ -51,13 +51,13 @@ namespace VelviNex.ReportingServices
                 else
                 {
                     item.Name = GetItemName(itemPath);
-                    item.Definition = await getItemData(p, cancellationToken).ConfigureAwait(false);
+                    item.Definition = await getItemData(sourceItem, cancellationToken).ConfigureAwait(false);
 
-                    if (item is Report ri)
+                    if (item is Report report)
                     {
                         // Stored credentials in an embedded data source are switched to prompting,
                         // so published reports ask for credentials instead of using stored ones.
-                        foreach (var d in ri.DataSourceReferences.Where(dsr => dsr.IsEmbeddedDataSource && dsr.EmbeddedDataSource.UseStoredCredentials))
+                        foreach (var d in report.DataSourceReferences.Where(dsr => dsr.IsEmbeddedDataSource && dsr.EmbeddedDataSource.UseStoredCredentials))
                         {
                             d.EmbeddedDataSource.PromptForCredentials = true;
                         }
@@ -297,14 +297,14 @@ namespace VelviNex.ReportingServices
             // The sort is stable, so folders keep parent-before-child order from AllItems. Data
             // sources and data sets are created before the items that reference them.
             var items = structure.AllItems.OrderBy(GetImportPriority);
-            foreach (var ri in items)
+            foreach (var item in items)
             {
                 // The second argument is passed as true on every call.
-                var warningList = await Connection.CreateReportItemAsync(ri, true).ConfigureAwait(false);
+                var warningList = await Connection.CreateReportItemAsync(item, true).ConfigureAwait(false);
                 warnings += warningList.Count;
 
                 var percentage = ++processed * 100 / count;
-                var progressEvent = new ProgressEvent { CurrentProgress = percentage, OverallProgress = 67 + percentage * 33 / 100, Message = ri.Path };
+                var progressEvent = new ProgressEvent { CurrentProgress = percentage, OverallProgress = 67 + percentage * 33 / 100, Message = item.Path };
                 progress?.Report(progressEvent);
 
                 foreach (var warning in warningList)

@@ -125,16 +125,16 @@ namespace VelviNex.ReportingServices
             // The trailing slash matters because the endpoints are built with relative URIs. new
             // Uri(base, "reportservice2010.asmx") replaces the last segment of a base that has no
             // trailing slash, which would drop the folder name.
-            string builder = uri.GetLeftPart(UriPartial.Authority) + "/" + (uri.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? defaultFolderName) + "/";
+            string sanitizedUri = uri.GetLeftPart(UriPartial.Authority) + "/" + (uri.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? defaultFolderName) + "/";
 
             // The original instance is returned when it already has the canonical form, so no
             // equal copy is allocated.
-            if (String.Equals(builder, uri.AbsoluteUri))
+            if (String.Equals(sanitizedUri, uri.AbsoluteUri))
             {
                 return uri;
             }
 
-            return new Uri(builder);
+            return new Uri(sanitizedUri);
         }
 
         public void Dispose()
@@ -640,7 +640,7 @@ namespace VelviNex.ReportingServices
 
             var singleProperties =
                 from clrProperty in item.GetType().GetProperties().Where(p => p.GetSetMethod(true) != null)
-                from ssrsProperty in (clrProperty.GetCustomAttributes(typeof(SsrsPropertyAttribute), false)).Cast<SsrsPropertyAttribute>()
+                from ssrsProperty in clrProperty.GetCustomAttributes(typeof(SsrsPropertyAttribute), false).Cast<SsrsPropertyAttribute>()
                 from serverProperty in itemProperties.Values
                 where String.Equals(serverProperty.Name, ssrsProperty.PropertyName, StringComparison.Ordinal)
                 select new { clrProperty, value = Convert.ChangeType(serverProperty.Value, clrProperty.PropertyType, CultureInfo.InvariantCulture) };
@@ -685,13 +685,13 @@ namespace VelviNex.ReportingServices
                 }
             }
 
-            Models.DataSource ds2 = item as Models.DataSource;
-            if (ds2 != null)
+            Models.DataSource dataSource = item as Models.DataSource;
+            if (dataSource != null)
             {
                 // The data source contents are sent only when the definition was modified.
-                if (ds2.IsDefinitionModified)
+                if (dataSource.IsDefinitionModified)
                 {
-                    await this.ReportService.SetDataSourceContentsAsync(null, ds2.Path, ds2.Definition).ConfigureAwait(false);
+                    await this.ReportService.SetDataSourceContentsAsync(null, dataSource.Path, dataSource.Definition).ConfigureAwait(false);
                 }
             }
 
@@ -782,7 +782,7 @@ namespace VelviNex.ReportingServices
                 // Device settings are sent as an XML fragment. Each key becomes an element name
                 // and each value its text, both XML-escaped. No settings means a null deviceInfo,
                 // so the server's defaults are used.
-                deviceInfo = "<DeviceInfo>" + String.Concat(formatSettings.Select(ds => (string.Format("<{0}>{1}</{0}>", System.Security.SecurityElement.Escape(ds.Key), System.Security.SecurityElement.Escape(ds.Value))))) + "</DeviceInfo>";
+                deviceInfo = "<DeviceInfo>" + String.Concat(formatSettings.Select(setting => string.Format("<{0}>{1}</{0}>", System.Security.SecurityElement.Escape(setting.Key), System.Security.SecurityElement.Escape(setting.Value)))) + "</DeviceInfo>";
             }
             
             var result = await this.ExecutionService.RenderAsync(new Microsoft.ReportingServices.ReportExecution2005.RenderRequest(header, null, format.ExtensionName, deviceInfo)).ConfigureAwait(false);

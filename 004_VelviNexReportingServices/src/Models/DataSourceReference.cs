@@ -142,7 +142,7 @@ namespace VelviNex.ReportingServices.Models
         {
             // The wrapper is rebuilt only when it no longer wraps the current Item, so edits on an
             // unchanged embedded definition are kept.
-            if (EmbeddedDataSource == null || (object)EmbeddedDataSource.Definition != Item.Item)
+            if (EmbeddedDataSource == null || EmbeddedDataSource.Definition != Item.Item)
             {
                 if (IsEmbeddedDataSource)
                 {

@@ -44,7 +44,7 @@ namespace VelviNex.ReportingServices.Models
         public bool PromptUser
         {
             // An unspecified PromptUser reads as true.
-            get { return Item.PromptUserSpecified == false || Item.PromptUser; }
+            get { return !Item.PromptUserSpecified || Item.PromptUser; }
             set
             {
                 if (Item.PromptUserSpecified && Item.PromptUser == value)
