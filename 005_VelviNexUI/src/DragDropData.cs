@@ -128,7 +128,7 @@ namespace VelviNex.UI
 			var list = new System.Collections.Generic.List<string>();
 			// Returns an empty list when the data is missing or not a list of strings; the result
 			// is always a new copy.
-			if ((GetData(DataFormats.FileDrop, true) is System.Collections.Generic.IList<string> fileList))
+			if (GetData(DataFormats.FileDrop, true) is System.Collections.Generic.IList<string> fileList)
 			{
 				list.AddRange(fileList);
 			}
@@ -166,7 +166,7 @@ namespace VelviNex.UI
 		{
 			string textDataFormat = GetTextDataFormat(format);
 			// Throws InvalidCastException if the stored data for the format is not a string.
-			return ((string?)GetData(textDataFormat, false)) ?? string.Empty;
+			return (string?)GetData(textDataFormat, false) ?? string.Empty;
 		}
 
 		private static string GetTextDataFormat(TextDataFormat format)
@@ -312,7 +312,7 @@ namespace VelviNex.UI
 			var list = new System.Collections.Generic.List<IModelData<TCollection, TItem>>();
 			// Expects a list of IModelData under the factory name; anything else gives an empty
 			// result.
-			if ((GetData(ModelDataFactory.Name, false) is System.Collections.Generic.IList<IModelData> dataList))
+			if (GetData(ModelDataFactory.Name, false) is System.Collections.Generic.IList<IModelData> dataList)
 			{
 				list.AddRange(dataList.OfType<IModelData<TCollection, TItem>>());
 			}

@@ -178,14 +178,14 @@ namespace VelviNex.UI.Controls
 			DoubleClickItemCommandBehaviorProperty = DependencyProperty.RegisterAttached("DoubleClickItemCommandBehavior", typeof(DataGridCellDoubleClickItemCommandBehaviour), typeof(DataGrid));
 			// Inherits flows the command from the grid down to its cells. Only DataGridCell
 			// targets act on it, in OnDoubleClickItemCommandChanged.
-			DoubleClickItemCommandProperty = DependencyProperty.RegisterAttached("DoubleClickItemCommand", typeof(ICommand), typeof(DataGrid), new FrameworkPropertyMetadata((ICommand)null, FrameworkPropertyMetadataOptions.Inherits, OnDoubleClickItemCommandChanged));
+			DoubleClickItemCommandProperty = DependencyProperty.RegisterAttached("DoubleClickItemCommand", typeof(ICommand), typeof(DataGrid), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits, OnDoubleClickItemCommandChanged));
 			LastColumnFillProperty = DependencyProperty.RegisterAttached("LastColumnFill", typeof(bool), typeof(DataGrid), new PropertyMetadata(false, OnLastColumnFillChanged));
 			NoItemsContentProperty = DependencyProperty.RegisterAttached("NoItemsContent", typeof(string), typeof(DataGrid), new PropertyMetadata("No Items"));
 			NoItemsCommandProperty = DependencyProperty.RegisterAttached("NoItemsCommand", typeof(ICommand), typeof(DataGrid));
 			DynamicColumnsProperty = DependencyProperty.RegisterAttached("DynamicColumns",
 				typeof(IEnumerable),
 				typeof(DataGrid),
-				new PropertyMetadata((IEnumerable)null, OnDynamicColumnsChanged));
+				new PropertyMetadata(null, OnDynamicColumnsChanged));
 			DynamicColumnsHeaderProperty = DependencyProperty.RegisterAttached("DynamicColumnsHeader",
 				typeof(string),
 				typeof(DataGrid),
@@ -285,7 +285,7 @@ namespace VelviNex.UI.Controls
 				throw new ArgumentNullException("dependencyObject");
 			}
 
-			return ((bool)(dependencyObject.GetValue(FocusSelectionProperty)));
+			return (bool)dependencyObject.GetValue(FocusSelectionProperty);
 		}
 
 		/// <summary>
@@ -330,7 +330,7 @@ namespace VelviNex.UI.Controls
 				throw new ArgumentNullException("dependencyObject");
 			}
 
-			return (bool)(dependencyObject.GetValue(IsSelectionScrolledIntoViewProperty));
+			return (bool)dependencyObject.GetValue(IsSelectionScrolledIntoViewProperty);
 		}
 
 		/// <summary>
@@ -375,7 +375,7 @@ namespace VelviNex.UI.Controls
 				throw new ArgumentNullException("dependencyObject");
 			}
 
-			return ((bool)(dependencyObject.GetValue(PreventNoSelectionProperty)));
+			return (bool)dependencyObject.GetValue(PreventNoSelectionProperty);
 		}
 
 		/// <summary>
@@ -843,7 +843,7 @@ namespace VelviNex.UI.Controls
 				}
 
 				// only scroll the view if we should scroll into view and preview mouse down hasn't focused it
-				bool scrollChanged = (GetIsSelectionScrolledIntoView(grid) || focusChanged);
+				bool scrollChanged = GetIsSelectionScrolledIntoView(grid) || focusChanged;
 
 				// scroll the selection into view
 				if (scrollChanged && grid.SelectedIndex >= 0)
@@ -857,7 +857,7 @@ namespace VelviNex.UI.Controls
 				}
 
 				// select the first item if there is no selection
-				if ((e.RemovedItems.Count == 0 || e.AddedItems.Count == 0) && (GetPreventNoSelection(grid) && (grid.Items.Count > 0) && (grid.SelectedIndex < 0)))
+				if ((e.RemovedItems.Count == 0 || e.AddedItems.Count == 0) && GetPreventNoSelection(grid) && grid.Items.Count > 0 && grid.SelectedIndex < 0)
 				{
 					// Setting the index raises SelectionChanged again and re-enters this handler.
 					// By then SelectedIndex is 0, so the reselect does not repeat. For example,

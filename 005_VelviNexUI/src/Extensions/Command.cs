@@ -70,7 +70,7 @@ public static class Command
         // CanExecute may depend on the new parameter. Only commands of type DelegateCommandBase
         // are re-queried here; other commands keep their state until they raise CanExecuteChanged
         // themselves.
-        switch (dependencyObject is ICommandSource commandSource ? (object) commandSource.Command : null)
+        switch (dependencyObject is ICommandSource commandSource ? commandSource.Command : null)
         {
             case DelegateCommandBase command:
                 command.RaiseCanExecuteChanged();

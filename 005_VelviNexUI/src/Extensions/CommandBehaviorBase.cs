@@ -22,13 +22,13 @@ public abstract class CommandBehaviorBase<T> where T : UIElement
         {
             // Setting the same command again does nothing. Otherwise the old command is unhooked
             // before the new one is hooked, so CanExecuteChanged never gets two handlers.
-            if (object.Equals((object) this._command, (object) value))
+            if (object.Equals(this._command, value))
                 return;
             if (this._command != null)
-                this._command.CanExecuteChanged -= new EventHandler(this.OnCanExecuteChanged);
+                this._command.CanExecuteChanged -= this.OnCanExecuteChanged;
             this._command = value;
             if (this._command != null)
-                this._command.CanExecuteChanged += new EventHandler(this.OnCanExecuteChanged);
+                this._command.CanExecuteChanged += this.OnCanExecuteChanged;
             this.UpdateEnabledState();
         }
     }
@@ -66,8 +66,7 @@ public abstract class CommandBehaviorBase<T> where T : UIElement
 
     protected CommandBehaviorBase(T targetObject)
     {
-      T obj = targetObject;
-      this._targetObject = targetObject != null ? new WeakReference((object) obj) : throw new ArgumentNullException(nameof (targetObject));
+      this._targetObject = targetObject != null ? new WeakReference(targetObject) : throw new ArgumentNullException(nameof(targetObject));
     }
 
     private void OnCanExecuteChanged(object sender, EventArgs e) => this.UpdateEnabledState();

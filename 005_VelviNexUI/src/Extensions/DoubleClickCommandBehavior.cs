@@ -22,7 +22,7 @@ public class DoubleClickCommandBehavior : CommandBehaviorBase<Control>
     {
         // Setting the parameter recalculates IsEnabled, so the check below uses the DataContext at
         // click time.
-        this.CommandParameter = ((FrameworkElement)this.TargetObject).DataContext;
+        this.CommandParameter = this.TargetObject.DataContext;
         this.ExecuteCommand();
     }
 

@@ -103,21 +103,21 @@ public static class DragDrop
         if (baseValue != null)
             return baseValue;
         object sourceItem = DragDrop.GetSourceItem(dependencyObject);
-        Array instance1;
+        Array items;
         if (sourceItem == null)
         {
-            instance1 = null;
+            items = null;
         }
         else
         {
             Type type = sourceItem.GetType();
             // The element type is the item's runtime type, not object. An item of type T yields
             // T[] holding just that item.
-            instance1 = Array.CreateInstance(type, 1);
-            instance1.SetValue(sourceItem, 0);
+            items = Array.CreateInstance(type, 1);
+            items.SetValue(sourceItem, 0);
         }
 
-        return instance1;
+        return items;
     }
 
     public static IEnumerable GetSourceItems(DependencyObject dependencyObject)

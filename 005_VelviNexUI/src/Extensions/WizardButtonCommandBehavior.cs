@@ -515,67 +515,67 @@ namespace VelviNex.UI.Extensions
 
             // The key is the current page, or the wizard itself when no page is shown. A key that
             // is absent yields false.
-            defaultCanExecute.TryGetValue(Wizard.CurrentPage ?? (object)Wizard, out var c);
+            defaultCanExecute.TryGetValue(Wizard.CurrentPage ?? (object)Wizard, out var canExecute);
 
-            return c;
+            return canExecute;
         }
 
         private void OnHelpCommandExecuteChanged(object sender, EventArgs e)
         {
-            var c = CanExecuteCommand(HelpCommand, HelpCommandParameter, _defaultCanHelp, Wizard.CurrentPage?.CanHelp);
+            var canExecute = CanExecuteCommand(HelpCommand, HelpCommandParameter, _defaultCanHelp, Wizard.CurrentPage?.CanHelp);
 
             // The flag is written only when it differs, which avoids needless property-change
             // notifications.
-            if (Wizard.CanHelp != c)
-                Wizard.CanHelp = c;
+            if (Wizard.CanHelp != canExecute)
+                Wizard.CanHelp = canExecute;
 
             // The page gets the same value, so it and the wizard stay in step.
-            if (Wizard.CurrentPage != null && Wizard.CurrentPage.CanHelp != c)
-                Wizard.CurrentPage.CanHelp = c;
+            if (Wizard.CurrentPage != null && Wizard.CurrentPage.CanHelp != canExecute)
+                Wizard.CurrentPage.CanHelp = canExecute;
         }
 
         private void OnCancelCommandExecuteChanged(object sender, EventArgs e)
         {
-            var c = CanExecuteCommand(CancelCommand, CancelCommandParameter, _defaultCanCancel, Wizard.CurrentPage?.CanCancel);
+            var canExecute = CanExecuteCommand(CancelCommand, CancelCommandParameter, _defaultCanCancel, Wizard.CurrentPage?.CanCancel);
 
-            if (Wizard.CanCancel != c)
-                Wizard.CanCancel = c;
+            if (Wizard.CanCancel != canExecute)
+                Wizard.CanCancel = canExecute;
 
-            if (Wizard.CurrentPage != null && Wizard.CurrentPage.CanCancel != c)
-                Wizard.CurrentPage.CanCancel = c;
+            if (Wizard.CurrentPage != null && Wizard.CurrentPage.CanCancel != canExecute)
+                Wizard.CurrentPage.CanCancel = canExecute;
         }
 
         private void OnFinishCommandExecuteChanged(object sender, EventArgs e)
         {
-            var c = CanExecuteCommand(FinishCommand, FinishCommandParameter, _defaultCanFinish, Wizard.CurrentPage?.CanFinish);
+            var canExecute = CanExecuteCommand(FinishCommand, FinishCommandParameter, _defaultCanFinish, Wizard.CurrentPage?.CanFinish);
 
-            if (Wizard.CanFinish != c)
-                Wizard.CanFinish = c;
+            if (Wizard.CanFinish != canExecute)
+                Wizard.CanFinish = canExecute;
 
-            if (Wizard.CurrentPage != null && Wizard.CurrentPage.CanFinish != c)
-                Wizard.CurrentPage.CanFinish = c;
+            if (Wizard.CurrentPage != null && Wizard.CurrentPage.CanFinish != canExecute)
+                Wizard.CurrentPage.CanFinish = canExecute;
         }
 
         private void OnPreviousCommandExecuteChanged(object sender, EventArgs e)
         {
-            var c = CanExecuteCommand(PreviousCommand, PreviousCommandParameter, _defaultCanSelectPrevious, Wizard.CurrentPage?.CanSelectPreviousPage);
+            var canExecute = CanExecuteCommand(PreviousCommand, PreviousCommandParameter, _defaultCanSelectPrevious, Wizard.CurrentPage?.CanSelectPreviousPage);
 
-            if (Wizard.CanSelectPreviousPage != c)
-                Wizard.CanSelectPreviousPage = c;
+            if (Wizard.CanSelectPreviousPage != canExecute)
+                Wizard.CanSelectPreviousPage = canExecute;
 
-            if (Wizard.CurrentPage != null && Wizard.CurrentPage.CanSelectPreviousPage != c)
-                Wizard.CurrentPage.CanSelectPreviousPage = c;
+            if (Wizard.CurrentPage != null && Wizard.CurrentPage.CanSelectPreviousPage != canExecute)
+                Wizard.CurrentPage.CanSelectPreviousPage = canExecute;
         }
 
         private void OnNextCommandExecuteChanged(object sender, EventArgs e)
         {
-            var c = CanExecuteCommand(NextCommand, NextCommandParameter, _defaultCanSelectNext, Wizard.CurrentPage?.CanSelectNextPage);
+            var canExecute = CanExecuteCommand(NextCommand, NextCommandParameter, _defaultCanSelectNext, Wizard.CurrentPage?.CanSelectNextPage);
 
-            if (Wizard.CanSelectNextPage != c)
-                Wizard.CanSelectNextPage = c;
+            if (Wizard.CanSelectNextPage != canExecute)
+                Wizard.CanSelectNextPage = canExecute;
 
-            if (Wizard.CurrentPage != null && Wizard.CurrentPage.CanSelectNextPage != c)
-                Wizard.CurrentPage.CanSelectNextPage = c;
+            if (Wizard.CurrentPage != null && Wizard.CurrentPage.CanSelectNextPage != canExecute)
+                Wizard.CurrentPage.CanSelectNextPage = canExecute;
         }
     }
 }

@@ -100,9 +100,7 @@ namespace VelviNex.UI.Services
         public virtual bool? ShowModal<TView, TViewModel>(object ownerContext, params object?[]? viewModelParameters)
             where TView : Window
         {
-            TViewModel viewModel;
-
-            return ShowModal<TView, TViewModel>(ownerContext, out viewModel, viewModelParameters);
+            return ShowModal<TView, TViewModel>(ownerContext, out _, viewModelParameters);
         }
 
         /// <inheritdoc/>

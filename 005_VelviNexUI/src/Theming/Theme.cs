@@ -47,12 +47,10 @@ namespace VelviNex.UI.Theming
 
         private static IEnumerable<ResourceDictionary> EnumerateCurrentTheme()
         {
-            var resourceDictionaries = Application.Current
+            return Application.Current
                 ?.Resources
                 .MergedDictionaries
                 .Where(IsThemeDictionary);
-
-            return resourceDictionaries;
         }
 
         private static string GetThemeName(Type themeType)
