@@ -109,7 +109,7 @@ namespace VelviNex.BuildTool.Client.Service.Controllers
         {
             var missingParameters = package.Process.Parameters
                 .Where(p => p.Type != ParameterType.Hidden)
-                .Where(p => !parameterValues.TryGetValue(p.Name, out var pv) || string.IsNullOrEmpty(pv))
+                .Where(p => !parameterValues.TryGetValue(p.Name, out var value) || string.IsNullOrEmpty(value))
                 .Select(p => p.Name);
 
             if (missingParameters.Any())
@@ -220,7 +220,7 @@ namespace VelviNex.BuildTool.Client.Service.Controllers
             var package = await _packageStore.GetAsync(packageId, cancellationToken).ConfigureAwait(false);
             _logger.LogInformation("Package loaded: {ProcessName} ({ProcessId})", package.Process.Name, package.Process.Id);
 
-            var parameters = new List<ParameterValueOption>();
+            var valueOptions = new List<ParameterValueOption>();
             using (var context = new BuildContext(package, new ServiceEnvironment(new Dictionary<string, object>(), new DatabaseAccess(credentials), credentials)))
             {
                 var parameter = package.Process.Parameters.FirstOrDefault(p => p.Type != ParameterType.Hidden && p.Name == parameterName);
@@ -232,19 +232,19 @@ namespace VelviNex.BuildTool.Client.Service.Controllers
                 if(parameter.Values.IsExpression)
                 {
                     var allowedValues = await context.ResolveValueAsync<System.Data.DataTable>(parameterName, parameter.Values, null, false, cancellationToken).ConfigureAwait(false);
-                    foreach(System.Data.DataRow r in allowedValues?.Rows.Cast<System.Data.DataRow>() ?? Enumerable.Empty<System.Data.DataRow>())
+                    foreach(System.Data.DataRow row in allowedValues?.Rows.Cast<System.Data.DataRow>() ?? Enumerable.Empty<System.Data.DataRow>())
                     {
-                        parameters.Add(new ParameterValueOption
+                        valueOptions.Add(new ParameterValueOption
                         {
-                            Value = Conversion.ToString(r[0]),
-                            Description = allowedValues.Columns.Count > 1 ? Conversion.ToString(r[1]) : null
+                            Value = Conversion.ToString(row[0]),
+                            Description = allowedValues.Columns.Count > 1 ? Conversion.ToString(row[1]) : null
                         });
                     }
                 }
             }
 
-            _logger.LogInformation("{ParameterCount} values loaded.", parameters.Count);
-            return parameters;
+            _logger.LogInformation("{ParameterCount} values loaded.", valueOptions.Count);
+            return valueOptions;
         }
     }
 }
