@@ -19,7 +19,7 @@ public static class WindowManagerExtensionMethods {
             buttons ?? Array.Empty<string>()
         });
 
-        return (result.GetValueOrDefault() == true) ? viewModel.SelectedButton : null;
+        return result.GetValueOrDefault() ? viewModel.SelectedButton : null;
     }
 
     public static void ShowException(this IWindowManager windowManager, object ownerContext, string title, string message, Exception exception) {

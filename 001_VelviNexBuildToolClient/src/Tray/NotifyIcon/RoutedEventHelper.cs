@@ -18,8 +18,8 @@ namespace VelviNex.BuildTool.Client.Tray.NotifyIcon
             if (target is UIElement uiElement) uiElement.RaiseEvent(args);
             else
             {
-                if (!(target is ContentElement ce)) return;
-                ce.RaiseEvent(args);
+                if (!(target is ContentElement contentElement)) return;
+                contentElement.RaiseEvent(args);
             }
         }
 
@@ -29,11 +29,11 @@ namespace VelviNex.BuildTool.Client.Tray.NotifyIcon
         /// </summary>
         internal static void AddHandler(DependencyObject element, RoutedEvent routedEvent, Delegate handler)
         {
-            if (element is UIElement uie) uie.AddHandler(routedEvent, handler);
+            if (element is UIElement uiElement) uiElement.AddHandler(routedEvent, handler);
             else
             {
-                if (!(element is ContentElement ce)) return;
-                ce.AddHandler(routedEvent, handler);
+                if (!(element is ContentElement contentElement)) return;
+                contentElement.AddHandler(routedEvent, handler);
             }
         }
 
@@ -42,11 +42,11 @@ namespace VelviNex.BuildTool.Client.Tray.NotifyIcon
         /// </summary>
         internal static void RemoveHandler(DependencyObject element, RoutedEvent routedEvent, Delegate handler)
         {
-            if (element is UIElement uie) uie.RemoveHandler(routedEvent, handler);
+            if (element is UIElement uiElement) uiElement.RemoveHandler(routedEvent, handler);
             else
             {
-                if (!(element is ContentElement ce)) return;
-                ce.RemoveHandler(routedEvent, handler);
+                if (!(element is ContentElement contentElement)) return;
+                contentElement.RemoveHandler(routedEvent, handler);
             }
         }
     }

@@ -52,7 +52,7 @@ public static class SignalRClientBuilderExtensions
             var connection = hubConnectionBuilder.Build();
             // The built connection is passed as an extra constructor argument; other parameters
             // come from the container.
-            return (TClient)(TImplementation)ActivatorUtilities.CreateInstance(services, typeof(TImplementation), connection);
+            return (TImplementation)ActivatorUtilities.CreateInstance(services, typeof(TImplementation), connection);
         });
 
         return builder;

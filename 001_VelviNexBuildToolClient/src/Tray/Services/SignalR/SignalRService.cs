@@ -146,22 +146,22 @@ namespace VelviNex.BuildTool.Client.Tray.Services.SignalR
         /// </summary>
         protected static Action InvokeOnMainThread(Action action)
         {
-            var synchorizationContext = SynchronizationContext.Current;
-            if (synchorizationContext == null)
+            var synchronizationContext = SynchronizationContext.Current;
+            if (synchronizationContext == null)
             {
                 return action;
             }
 
             return () =>
             {
-                synchorizationContext.Post(_ =>action(), null);
+                synchronizationContext.Post(_ =>action(), null);
             };
         }
 
         protected static Func<T, Task> InvokeAsyncOnMainThread<T>(Func<T, Task> action)
         {
-            var synchorizationContext = SynchronizationContext.Current;
-            if (synchorizationContext == null)
+            var synchronizationContext = SynchronizationContext.Current;
+            if (synchronizationContext == null)
             {
                 return action;
             }
@@ -170,37 +170,37 @@ namespace VelviNex.BuildTool.Client.Tray.Services.SignalR
             // action's completion nor its exceptions, which surface on the posted context.
             return param =>
             {
-                synchorizationContext.Post(async _ => await action(param).ConfigureAwait(false), null);
+                synchronizationContext.Post(async _ => await action(param).ConfigureAwait(false), null);
                 return Task.CompletedTask;
             };
         }
 
         protected static Func<T1, T2, Task> InvokeAsyncOnMainThread<T1, T2>(Func<T1, T2, Task> action)
         {
-            var synchorizationContext = SynchronizationContext.Current;
-            if (synchorizationContext == null)
+            var synchronizationContext = SynchronizationContext.Current;
+            if (synchronizationContext == null)
             {
                 return action;
             }
 
             return (p1, p2) =>
             {
-                synchorizationContext.Post(async _ => await action(p1, p2).ConfigureAwait(false), null);
+                synchronizationContext.Post(async _ => await action(p1, p2).ConfigureAwait(false), null);
                 return Task.CompletedTask;
             };
         }
 
         protected static Func<T1, T2, T3, Task> InvokeAsyncOnMainThread<T1, T2, T3>(Func<T1, T2, T3, Task> action)
         {
-            var synchorizationContext = SynchronizationContext.Current;
-            if (synchorizationContext == null)
+            var synchronizationContext = SynchronizationContext.Current;
+            if (synchronizationContext == null)
             {
                 return action;
             }
 
             return (p1, p2, p3) =>
             {
-                synchorizationContext.Post(async _ => await action(p1, p2, p3).ConfigureAwait(false), null);
+                synchronizationContext.Post(async _ => await action(p1, p2, p3).ConfigureAwait(false), null);
                 return Task.CompletedTask;
             };
         }
