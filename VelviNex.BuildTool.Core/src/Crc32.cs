@@ -90,14 +90,14 @@ public static class Crc32
         uint crc = 0xffffffff;
 
         // The rented block size is chosen by the pool. Disposing returns it to the pool.
-        using var buf = MemoryPool<byte>.Shared.Rent();
-        var ml = buf.Memory;
+        using var rented = MemoryPool<byte>.Shared.Rent();
+        var memory = rented.Memory;
         int len;
 
         // Reading starts at the stream's current position. Only the len bytes read are hashed, so
         // short reads still count correctly, and a read of 0 means the end of the stream.
-        while ((len = await stream.ReadAsync(ml, cancellationToken).ConfigureAwait(false)) > 0)
-            crc = Crc32.Update(crc, ml.Span.Slice(0, len));
+        while ((len = await stream.ReadAsync(memory, cancellationToken).ConfigureAwait(false)) > 0)
+            crc = Crc32.Update(crc, memory.Span.Slice(0, len));
 
         return crc ^ 0xffffffff;
     }

@@ -33,9 +33,9 @@ namespace VelviNex.BuildTool.Core
 				return false;
 			}
 
-			var check = path[path.Length - 1];
-			return check == Path.DirectorySeparatorChar
-				|| check == Path.AltDirectorySeparatorChar;
+			var lastCharacter = path[path.Length - 1];
+			return lastCharacter == Path.DirectorySeparatorChar
+				|| lastCharacter == Path.AltDirectorySeparatorChar;
 		}
 
 		public static string MakeUniquePath(this String path)
@@ -122,17 +122,17 @@ namespace VelviNex.BuildTool.Core
                 int closeParenthesis = typeSyntax.IndexOf(')', openParenthesis);
                 if (closeParenthesis > openParenthesis)
                 {
-                    var lp = typeSyntax.Substring(openParenthesis + 1, closeParenthesis - openParenthesis - 1)
+                    var sizeArguments = typeSyntax.Substring(openParenthesis + 1, closeParenthesis - openParenthesis - 1)
                         .Split(',');
                     typeSyntax = typeSyntax.Remove(openParenthesis);
-                    if (lp.Length == 1)
+                    if (sizeArguments.Length == 1)
                     {
-                        length = Conversion.ToInt32(lp[0]);
+                        length = Conversion.ToInt32(sizeArguments[0]);
                     }
-                    else if (lp.Length == 2)
+                    else if (sizeArguments.Length == 2)
                     {
-                        precision = Conversion.To<byte>(lp[0], 0);
-                        scale = Conversion.To<byte>(lp[1], 0);
+                        precision = Conversion.To<byte>(sizeArguments[0], 0);
+                        scale = Conversion.To<byte>(sizeArguments[1], 0);
                     }
                 }
             }
