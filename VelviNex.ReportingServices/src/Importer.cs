@@ -57,9 +57,9 @@ namespace VelviNex.ReportingServices
                     {
                         // Stored credentials in an embedded data source are switched to prompting,
                         // so published reports ask for credentials instead of using stored ones.
-                        foreach (var d in report.DataSourceReferences.Where(dsr => dsr.IsEmbeddedDataSource && dsr.EmbeddedDataSource.UseStoredCredentials))
+                        foreach (var reference in report.DataSourceReferences.Where(dsr => dsr.IsEmbeddedDataSource && dsr.EmbeddedDataSource.UseStoredCredentials))
                         {
-                            d.EmbeddedDataSource.PromptForCredentials = true;
+                            reference.EmbeddedDataSource.PromptForCredentials = true;
                         }
                     }
 
