@@ -77,9 +77,9 @@ public static class TextDecoration
         {
             // Each decoration is removed one by one because Remove works on a single item, not a
             // collection.
-            foreach (var d in decorations)
+            foreach (var decoration in decorations)
             {
-                textDecorationCollection.Remove(d);
+                textDecorationCollection.Remove(decoration);
             }
         }
     }
