@@ -317,7 +317,7 @@ public static class Conversion
             if (string.IsNullOrEmpty(stringVal))
                 return null;
 
-            // int32 mathcing
+            // int32 matching
             if (int.TryParse(stringVal, out int intVal))
                 return Enum.ToObject(enumType, intVal);
 

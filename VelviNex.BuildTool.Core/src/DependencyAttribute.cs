@@ -1,7 +1,7 @@
 namespace VelviNex.BuildTool.Core;
 
 /// <summary>
-/// Indicates that a Task dependens on another Task by name.
+/// Indicates that a Task depends on another Task by name.
 /// </summary>
 /// <seealso cref="Attribute" />
 [AttributeUsage(AttributeTargets.Class)]

@@ -11,7 +11,7 @@ public static class ProcessExtensionMethods
     /// Asynchronously waits for a process to exit.
     /// </summary>
     /// <param name="process">The process.</param>
-    /// <param name="cancellationToken">When cancelled, cancels the wait for the child proccess to exit.</param>
+    /// <param name="cancellationToken">When cancelled, cancels the wait for the child process to exit.</param>
     /// <returns>A <see cref="Task"/> representing the wait for the process to exit.</returns>
     public static async Task WaitForExitAsync(this Process process, CancellationToken cancellationToken = default)
     {

@@ -147,7 +147,7 @@ namespace VelviNex.BuildTool.Core
 	}
 
 	/// <summary>
-	/// Defines descriptya of a custom build step.
+	/// Defines the description of a custom build step.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Class)]
 	public class StepInfoAttribute : Attribute

@@ -144,7 +144,7 @@ namespace VelviNex.BuildTool.Core
 		/// Sets the value represented by this step property on the specified step.
 		/// </summary>
 		/// <param name="step">The step on which to set the value.</param>
-		/// <param name="value">The value to set. The value can be of the mapped enum type fo this step property.</param>
+		/// <param name="value">The value to set. The value can be of the mapped enum type of this step property.</param>
 		public void SetValue(Step step, object value)
 		{
 			if (step == null)

@@ -59,7 +59,7 @@ namespace VelviNex.BuildTool.Core
 		}
 
 		/// <summary>
-		/// Remplaces text at the specified start position with a replacement of the specified length.
+		/// Replaces text at the specified start position with a replacement of the specified length.
 		/// </summary>
 		/// <param name="value">The string to operate on.</param>
 		/// <param name="from">The starting position of the segment to replace.</param>
@@ -147,9 +147,9 @@ namespace VelviNex.BuildTool.Core
 		}
 
 		/// <summary>
-		/// Splits a string into segments a no more than the specified lenth.
+		/// Splits a string into segments of no more than the specified length.
 		/// </summary>
-		/// <param name="text">The string ot split.</param>
+		/// <param name="text">The string to split.</param>
 		/// <param name="maxLength">The maximum length of each split.</param>
 		/// <param name="cutOffString">An optional string after which the split must be done.</param>
 		/// <returns>The segments of the string</returns>

@@ -9,7 +9,7 @@ namespace VelviNex.BuildTool.Core.Execution
     public class SqlCredentials
     {
         /// <summary>
-        /// Gets the User namen for SQL login, or null if integrated or PSF credentials are being used.
+        /// Gets the User name for SQL login, or null if integrated or PSF credentials are being used.
         /// </summary>
         public string UserName { get; }
 

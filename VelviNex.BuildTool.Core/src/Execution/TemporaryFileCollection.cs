@@ -69,7 +69,7 @@ namespace VelviNex.BuildTool.Core.Execution
         /// <summary>
         /// Creates the specified file in the temporary folder and returns the full file path.
         /// </summary>
-        /// <param name="name">The name of the file to create, or null to create a unqiue name.</param>
+        /// <param name="name">The name of the file to create, or null to create a unique name.</param>
         /// <returns></returns>
         public string CreateFile(string name = null)
         {
@@ -88,7 +88,7 @@ namespace VelviNex.BuildTool.Core.Execution
         /// <summary>
         /// Creates the specified folder in the temporary folder and returns the full folder path.
         /// </summary>
-        /// <param name="name">The name of the folder to create, or null to create a unqiue name.</param>
+        /// <param name="name">The name of the folder to create, or null to create a unique name.</param>
         /// <returns></returns>
         public string CreateFolder(string name = null)
         {
