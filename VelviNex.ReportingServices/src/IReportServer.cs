@@ -141,7 +141,7 @@ namespace VelviNex.ReportingServices
         Folder LoadReportFolder(string path, bool recursive = false, bool includeParameters = false, bool includePermissions = false, IEnumerable<CatalogItemType> includeItemTypes = null);
 
         /// <summary>
-        /// Asynchonously loads an <see cref="Folder"/> with its child items restricted to Reports.
+        /// Asynchronously loads an <see cref="Folder"/> with its child items restricted to Reports.
         /// </summary>
         Task<Folder> LoadReportFolderAsync(string path, bool recursive = false, bool includeParameters = false, bool includePermissions = false, IEnumerable<CatalogItemType> includeItemTypes = null);
 
@@ -228,7 +228,7 @@ namespace VelviNex.ReportingServices
         Byte[] RenderReport(string reportItemPath, ICollection<KeyValuePair<string, ICollection<string>>> parameters, IRenderFormat format = null, bool filterParameters = true);
 
         /// <summary>
-        /// Ansynchronously returns a byte[] for the RDL file
+        /// Asynchronously returns a byte[] for the RDL file
         /// </summary>
         /// <param name="parameters">- The parameters to render the <see cref="Report"/> with.
         /// If some of the <see cref="Parameter">Report Parameters</see> are not present in the collection, they will be rendered with the default value present in the <see cref="Parameter.DefaultValues">DefaultValues</see> collection.

@@ -18,7 +18,7 @@ namespace VelviNex.ReportingServices.RenderFormats
 
         /// <summary>
         /// Gets or sets whether to include formulas whenever you create a group in a report,
-        /// or omit formulas ane output values only in the Excel file.
+        /// or omit formulas and output values only in the Excel file.
         /// </summary>
         public bool? OmitFormulas { get; set; }
 

@@ -143,7 +143,7 @@ namespace VelviNex.ReportingServices.RenderFormats
 
         /// <summary>
         /// Gets or sets whether the extension uses an inline style attribute or a separate
-        /// HTML element to render cascasing style sheet (CSS) styles.
+        /// HTML element to render cascading style sheet (CSS) styles.
         /// </summary>
         /// <remarks>
         /// By default, the extension uses an inline style attribute, which means its generated HTML text can
